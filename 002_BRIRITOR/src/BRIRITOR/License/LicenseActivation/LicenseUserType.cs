@@ -1,0 +1,8 @@
+namespace BRIRITOR.License.LicenseActivation
+{
+	public enum LicenseUserType
+	{
+		SingleUser,
+		MultiUser
+	}
+}

@@ -1,0 +1,15 @@
+namespace TextPairs
+{
+    internal class LookupItem
+    {
+        public LookupItem()
+        {
+
+        }
+        /// <summary>
+        /// Both fields start null, since the empty constructor assigns neither.
+        /// </summary>
+        public string FirstText;
+        public string SecondText;
+    }
+}

@@ -1,0 +1,11 @@
+using Host;
+using a;
+
+namespace Validation
+{
+    internal interface IValidatable
+    {
+
+        bool IsValidated();
+    }
+}

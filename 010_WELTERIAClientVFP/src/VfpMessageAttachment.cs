@@ -1,0 +1,10 @@
+namespace WELTERIA.Client.VFP
+{
+    /// <summary>
+    /// Marker type that holds no state or behaviour.
+    /// </summary>
+    internal class VfpMessageAttachment : IVfpMessageAttachment
+    {
+        public VfpMessageAttachment() { }
+    }
+}
