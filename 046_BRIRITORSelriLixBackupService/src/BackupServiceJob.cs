@@ -44,11 +44,8 @@ namespace BRIRITOR.SelriLix.BackupService
 
             // Load backup.xml
             //----------------
-            string configPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\" + _jobInfo.ConfigFilePath;
-            // CodeBase is a URI, so the directory starts with "file:\"; removing the first 6
-            // characters leaves a plain path, e.g. "file:\C:\Svc\Jobs.xml" becomes
-            // "C:\Svc\Jobs.xml".
-            configPath = configPath.Remove(0, 6);
+            // CodeBase is a URI; its LocalPath is the plain path of the service.
+            string configPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + "\\" + _jobInfo.ConfigFilePath;
             if (!File.Exists(configPath))
             {
                 ServiceLogger.InsertErrorLog("<<SelriLix>>", "Jobs.Xml file could not be found: " + configPath);
@@ -164,15 +161,15 @@ namespace BRIRITOR.SelriLix.BackupService
                 string err = null;
                 try
                 {
-                    // An empty source folder gives no files, so nothing is copied, yet the backup
+                    // An empty source folder gives no entries, so nothing is copied, yet the backup
                     // is still marked as run.
-                    string[] files = Directory.GetFiles(sPath);
+                    string[] files = Directory.GetFileSystemEntries(sPath);
                     foreach (string file in files)
                     {
                         err = file;
                         ServiceLogger.InsertActivityLog(ServiceLogger.SelriLixEventID.Backup, err, "Starting to backup to " + sbNewFolder.ToString());
 
-                        // The whole folder is copied once per file found, but files that already
+                        // The whole folder is copied once per entry found, but files that already
                         // exist in the destination are skipped, so later passes copy nothing new.
                         CopyDirectory (dir, directoryNewFolder, 0, _maxFolderLevel);
                         ServiceLogger.InsertActivityLog(ServiceLogger.SelriLixEventID.Success, err, "Backup to " + sbNewFolder.ToString() + " successful");
