@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.IO;
 
-internal class TextHelpers
+internal partial class TextHelpers
 {
     internal static void ApplyFlag(bool n)
     {
