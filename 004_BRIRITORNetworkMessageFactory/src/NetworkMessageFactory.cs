@@ -17,6 +17,8 @@ namespace BRIRITOR.Network.MessageFactory
         protected string GetWin32_LogicalDiskInfo()
         {                  
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_LogicalDisk Where DriveType = 3");              
+            try
+            {
             foreach (ManagementObject mo in searcher.Get())
             {              
                 foreach (PropertyData data in mo.Properties)             
@@ -30,6 +32,11 @@ namespace BRIRITOR.Network.MessageFactory
                     }                               
                 }                         
             }                                 
+            }
+            catch (NotImplementedException)
+            {
+                // No WMI under Mono: as when no fixed disk is found.
+            }
             return null;        
         }
 
