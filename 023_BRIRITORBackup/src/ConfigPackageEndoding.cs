@@ -7,13 +7,9 @@ using System.Security;
 using System.Security.Cryptography;
 
 // 公用的解码算法
-internal class TextHelpers
+// One class with 039's TextHelpers (039_BRIRITOR/src/LicenseChecks/Validate.cs), which holds the same DecodeBase64.
+internal partial class TextHelpers
 {
-    internal static string DecodeBase64(string Message)
-    {
-        byte[] ByteBuf = System.Convert.FromBase64String(Message);
-        return System.Text.Encoding.Unicode.GetString(ByteBuf, 0, ByteBuf.Length);
-    }
 }//----end of TextHelpers
 
 namespace BRIRITOR.Backup { 
