@@ -1,0 +1,11 @@
+namespace WELTERIA.Core.Text.Json
+{
+    public enum JsonValueType
+    {
+        Object,
+        Array,
+        String,
+        Number,
+        Boolean,
+    }
+}
