@@ -9,6 +9,8 @@ namespace WELTERIA.Core
 
         ILog CreateSubLog(string name);
 
+        ILog CreateSubLog<T>();
+
         void Debug(string message);
 
         void Info(string message);

@@ -24,6 +24,8 @@ namespace WELTERIA.Core
 
         public ILog CreateSubLog(string name) => new SubLog(this, name);
 
+        public ILog CreateSubLog<T>() => CreateSubLog(typeof(T).Name);
+
         public void Debug(string message) => Write(LogLevel.Debug, null, message);
 
         public void Info(string message) => Write(LogLevel.Info, null, message);
@@ -75,6 +77,8 @@ namespace WELTERIA.Core
             public ILog Root => _root;
 
             public ILog CreateSubLog(string name) => new SubLog(_root, _name + "/" + name);
+
+            public ILog CreateSubLog<T>() => CreateSubLog(typeof(T).Name);
 
             public void Debug(string message) => _root.Write(LogLevel.Debug, _name, message);
 

@@ -2,8 +2,6 @@ namespace WELTERIA.Core
 {
     public static class LogExtension
     {
-        public static ILog CreateSubLog<T>(this ILog log) => log.CreateSubLog(typeof(T).Name);
-
         public static void Exception(this ILog log, System.Exception ex) => log.Error(ex.GetType().Name + ": " + ex.Message);
 
         public static void Exception(this ILog log, string message, System.Exception ex) => log.Error(message + ": " + ex.Message);

@@ -115,7 +115,7 @@ namespace WELTERIA.Client.MessageHandlers
         protected override async Task<IJsonValue> InvokeMethodAsync(IMessageContext context, string methodName, IJsonValue methodParam)
         {
             // Parameters must be a JSON object; their field names choose the overload.
-            if (methodParam.ValueType != JsonValueType.JsonObject)
+            if (methodParam.ValueType != JsonValueType.Object)
             {
                 this.Log?.Error("Parameter not in json object format: " + methodParam.SerializeToString());
                 throw new AppMessageHandlerException(methodName, methodParam, "Parameter not in json object format");
