@@ -68,7 +68,7 @@ namespace WELTERIA.Ext.EInvoice.Attache
                     // duplicate response.
                     pipeClient.OnMessage<IJsonValue>(SubmitDocumentResponse, (IJsonValue responseResult) => responseTcs.TrySetResult(responseResult));
 
-                    await pipeHost.SendMessageAsync(SubmitDocumentRequest, payload: new SubmitDocumentPayload
+                    await pipeHost.SendMessageAsync(SubmitDocumentRequest, messagePayload: new SubmitDocumentPayload
                     {
                         WorkspaceOrgId = workspaceOrgId,
                         CompanyRefId = companyRefId,
@@ -119,7 +119,7 @@ namespace WELTERIA.Ext.EInvoice.Attache
                     var responseTcs = new TaskCompletionSource<IJsonValue>();
                     pipeClient.OnMessage<IJsonValue>(SearchTinResponse, (IJsonValue responseResult) => responseTcs.TrySetResult(responseResult));
 
-                    await pipeHost.SendMessageAsync(SearchTinRequest, payload: new SearchTinPayload
+                    await pipeHost.SendMessageAsync(SearchTinRequest, messagePayload: new SearchTinPayload
                     {
                         WorkspaceOrgId = workspaceOrgId,
                         SubtenantExternalRefId = subtenantExternalRefId,
@@ -163,7 +163,7 @@ namespace WELTERIA.Ext.EInvoice.Attache
                     var responseTcs = new TaskCompletionSource<IJsonValue>();
                     pipeClient.OnMessage<IJsonValue>(CancelDocumentResponse, (IJsonValue responseResult) => responseTcs.TrySetResult(responseResult));
 
-                    await pipeHost.SendMessageAsync(CancelDocumentRequest, payload: new CancelDocumentPayload
+                    await pipeHost.SendMessageAsync(CancelDocumentRequest, messagePayload: new CancelDocumentPayload
                     {
                         WorkspaceOrgId = workspaceOrgId,
                         SubtenantExternalRefId = subtenantExternalRefId,

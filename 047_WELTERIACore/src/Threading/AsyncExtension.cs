@@ -20,6 +20,18 @@ namespace WELTERIA.Core.Threading
         /// <summary>
         /// Waits for the task, or throws OperationCanceledException when the token is cancelled first.
         /// </summary>
+        public static async Task WaitAsync(this Task task, CancellationToken cancellationToken)
+        {
+            var tcs = new TaskCompletionSource<bool>();
+            using (cancellationToken.Register(() => tcs.TrySetCanceled(cancellationToken)))
+            {
+                await await Task.WhenAny(task, tcs.Task);
+            }
+        }
+
+        /// <summary>
+        /// Waits for the task, or throws OperationCanceledException when the token is cancelled first.
+        /// </summary>
         public static async Task<T> WaitAsync<T>(this Task<T> task, CancellationToken cancellationToken)
         {
             var tcs = new TaskCompletionSource<T>();

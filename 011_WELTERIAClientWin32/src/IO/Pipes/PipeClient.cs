@@ -29,6 +29,8 @@ namespace WELTERIA.Client.Win32.IO.Pipes
         private readonly TaskCompletionSource<IPipeChannel> _connectedHostChannelTcs =
             new TaskCompletionSource<IPipeChannel>();
 
+        private bool _endOfStream;
+
         public Task RunningTask { get; }
 
         public Task<IPipeChannel> GetConnectedHostChannelAsync() => _connectedHostChannelTcs.Task;
@@ -130,7 +132,7 @@ namespace WELTERIA.Client.Win32.IO.Pipes
                                 {
                                     try
                                     {
-                                        while (pipeClient.IsConnected)
+                                        while (pipeClient.IsConnected && !_endOfStream)
                                         {
                                             runCancellationToken.ThrowIfCancellationRequested();
 
@@ -188,6 +190,7 @@ namespace WELTERIA.Client.Win32.IO.Pipes
                 else
                 {
                     _log.Debug($"Receiving null message from host.");
+                    _endOfStream = true;
                 }
             }
             catch (ObjectDisposedException)

@@ -185,12 +185,13 @@ namespace WELTERIA.Client.Win32.IO.Pipes
         }
 
         [SuppressMessage("Usage", "VSTHRD110:Observe result of async calls")]
-        private class PipeChannelInstance : IPipeChannel
+        private class PipeChannelInstance : IPipeChannel, IDisposable
         {
             public int InstanceId { get; }
 
             private readonly ILog _log;
             private NamedPipeServerStream _pipeServer;
+            private bool _endOfStream;
 
             public PipeChannelInstance(ILog log, string pipeName, int instanceId)
             {
@@ -225,7 +226,8 @@ namespace WELTERIA.Client.Win32.IO.Pipes
                 try
                 {
                     _log.Debug($"Waiting for client connection...");
-                    await _pipeServer.WaitForConnectionAsync(cancellationToken);
+                    // WaitAsync: Mono's pipe server does not end the wait when the token is cancelled.
+                    await _pipeServer.WaitForConnectionAsync(cancellationToken).WaitAsync(cancellationToken);
                     _log.Debug($"Client connected.");
                 }
                 catch (OperationCanceledException)
@@ -261,7 +263,7 @@ namespace WELTERIA.Client.Win32.IO.Pipes
                             {
                                 try
                                 {
-                                    while (_pipeServer.IsConnected)
+                                    while (_pipeServer.IsConnected && !_endOfStream)
                                     {
                                         cancellationToken.ThrowIfCancellationRequested();
 
@@ -357,6 +359,7 @@ namespace WELTERIA.Client.Win32.IO.Pipes
                     else
                     {
                         _log.Debug($"Receiving <null> from client.");
+                        _endOfStream = true;
                     }
                 }
                 catch (OperationCanceledException)
@@ -388,8 +391,11 @@ namespace WELTERIA.Client.Win32.IO.Pipes
             [SuppressMessage("Usage", "VSTHRD003:Avoid awaiting foreign Tasks")]
             private static PipeSecurity ConfigurePipeSecurity()
             {
-                // Configure the security attributes
-                // NOTE: This is only valid for Windows!!!
+                // Configure the security attributes; platforms without pipe ACLs (Mono) get none.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                {
+                    return null;
+                }
                 PipeSecurity pipeSecurity = new PipeSecurity();
 
                 pipeSecurity.AddAccessRule(new PipeAccessRule(
