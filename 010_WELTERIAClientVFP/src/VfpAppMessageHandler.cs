@@ -439,8 +439,6 @@ namespace WELTERIA.Client.VFP
             var responseListBuilder = new InstanceParamBuilder<IVfpListWriter>("welteriaResponseList", (vfpContext, vfpMethodParam) => vfpContext.Response.WithList());
             var vfpContextParamBuilder = new ContextParamBuilder("welteriaMessageContext");
             var contextParamBuilder = new ContextParamBuilder("welteriaContext");
-            // These three builders are created but not passed on below, so their names are not
-            // recognised as system parameters.
             var appContextParamBuilder = new AppContextParamBuilder();
             var appContextIdParamBuilder = new AppContextIdParamBuilder();
             var userInfoParamBuilder = new UserInfoParamBuilder();
@@ -466,6 +464,9 @@ namespace WELTERIA.Client.VFP
                 responseListBuilder,
                 vfpContextParamBuilder,
                 contextParamBuilder,
+                appContextParamBuilder,
+                appContextIdParamBuilder,
+                userInfoParamBuilder,
                 methodParamBuilder).ToArray();
         }
         protected override void OnDispose(bool disposing)

@@ -20,11 +20,7 @@ namespace WELTERIA.Client.VFP
             this.Headers = new VfpMessageHeader(_response.Headers);
         }
 
-        /// <summary>
-        /// Unlike WithObject, this does not assign Data, so the returned object is not taken as the
-        /// response content.
-        /// </summary>
-        public IVfpObjectWriter WithMappedEntity(object[] entityValues, IVfpEntityMapper entityMapper) => (IVfpObjectWriter)entityMapper.MapToObj(entityValues);
+        public IVfpObjectWriter WithMappedEntity(object[] entityValues, IVfpEntityMapper entityMapper) => (IVfpObjectWriter)(Data = entityMapper.MapToObj(entityValues));
 
         public IVfpObjectWriter WithEntity(object[] entityValues, object[,] fieldStructure) => WithMappedEntity(entityValues, new VfpEntityMapper(fieldStructure));
 

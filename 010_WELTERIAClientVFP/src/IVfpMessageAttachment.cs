@@ -1,0 +1,6 @@
+namespace WELTERIA.Client.VFP
+{
+    public interface IVfpMessageAttachment
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace WELTERIA.Client.VFP
+{
+    public interface IVfpResponseFactory
+    {
+        IVfpEntityMapper CreateMapper(object[,] fieldStructure);
+
+        IVfpObjectWriter CreateObject();
+
+        IVfpListWriter CreateList();
+    }
+}
