@@ -30,7 +30,14 @@ namespace WELTERIA.ClientService
         {
             // Asks the service manager for 10000 ms more before Stop runs, so a slow disconnect is
             // not treated as a hung stop.
-            RequestAdditionalTime(10000);
+            try
+            {
+                RequestAdditionalTime(10000);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono's mono-service has no service manager to ask.
+            }
             _clientService.Stop();
         }
 
