@@ -1,18 +1,21 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 
 namespace WELTERIA.Core.Text.Json
 {
     /// <summary>
-    /// Conversions between objects, JSON text and JSON values, all with the same serializer options.
+    /// Conversions between objects, JSON text and JSON values, all with the same serializer options;
+    /// text is written with no escapes beyond what JSON requires.
     /// </summary>
     public static class JsonExtension
     {
         public static readonly JsonSerializerOptions SerializerOptions = new JsonSerializerOptions
         {
             PropertyNameCaseInsensitive = true,
+            Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
             Converters = { new JsonValueConverter() },
         };
 
@@ -23,7 +26,7 @@ namespace WELTERIA.Core.Text.Json
         {
             using (var stream = new MemoryStream())
             {
-                using (var writer = new Utf8JsonWriter(stream))
+                using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
                 {
                     value.WriteValueTo(writer);
                 }
