@@ -6,7 +6,7 @@ namespace BRIRITOR.License.LicenseFiles
     /// <summary>
     /// Contains the hardware information.
     /// </summary>
-    public class HardwareInfo
+    public class MachineHardwareInfo
     {
         #region properties
         /// <summary>

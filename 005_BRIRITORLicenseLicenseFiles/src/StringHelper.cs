@@ -4,7 +4,7 @@ using System.Management;
 using Microsoft.Win32;
 using System.Security.Cryptography.X509Certificates;
 
-internal class StringHelper
+internal partial class StringHelper
 {
     internal static string InvertChars(string text)
     {

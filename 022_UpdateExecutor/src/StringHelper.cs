@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-internal static class StringHelper
+internal static partial class StringHelper
 {
     internal static string DecodeBase64Text(string text)
     {

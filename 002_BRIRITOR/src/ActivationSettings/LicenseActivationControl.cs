@@ -8,6 +8,8 @@ namespace ActivationSettings
     using System.Reflection;
     using System.Windows.Forms;
     using System.Xml;
+    using b;
+    using TextPairs;
 
     internal class LicenseActivationControl : UserControl, a.ILicenseInfoPanel, Validation.IValidatable, Host.IActivationHost
     {

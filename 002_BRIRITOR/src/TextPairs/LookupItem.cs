@@ -9,7 +9,7 @@ namespace TextPairs
         /// <summary>
         /// Both fields start null, since the empty constructor assigns neither.
         /// </summary>
-        public string FirstText;
-        public string SecondText;
+        public string Code;
+        public string Name;
     }
 }

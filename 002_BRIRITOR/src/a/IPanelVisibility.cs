@@ -3,7 +3,7 @@ using Validation;
 
 namespace a
 {
-    internal interface IPanelVisibility
+    internal interface ILicenseInfoPanel
     {
         void SetPanelVisibility(ref b.LicenseActInfo licenseInfo);
     }
