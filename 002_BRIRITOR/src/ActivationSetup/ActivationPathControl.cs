@@ -5,6 +5,7 @@ using System.Reflection;
 using BRIRITOR.Common.UI.TabOrder;
 using System.IO;
 using System.Xml;
+using Jayrock.Json;
 
 namespace ActivationSetup
 {
