@@ -18,6 +18,7 @@ using Xunit;
 
 namespace Security.Tests
 {
+    [Collection("WELTERIAServicePipe")] // shares the service pipe name with the 012/013 tests
     public class WelteriaClientWin32Tests
     {
         /// <summary>Keeps every log line written, for the tests to read.</summary>
