@@ -837,6 +837,7 @@ namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
 
             int pos;
             if (((pos = uxLoginEmail.Text.IndexOf('@', 1)) < 0) ||
+                (pos + 2 > uxLoginEmail.Text.Length) ||
                 ((pos = uxLoginEmail.Text.IndexOf('.', pos + 2)) < 0) ||
                 (pos + 1 >= uxLoginEmail.Text.Length))
             {
