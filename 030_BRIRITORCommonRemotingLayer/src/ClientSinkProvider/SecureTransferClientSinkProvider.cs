@@ -59,7 +59,8 @@ namespace BRIRITOR.Common.RemotingLayer.ClientSinkProvider
 
                     PrepareSharedKey(msg);
 
-                    using (MemoryStream ms = new MemoryStream(SymmetricCryptoUtil.Encrypt(_symmetricCrypto, requestStream), false))
+                    byte[] requestCipher = SymmetricCryptoUtil.Encrypt(_symmetricCrypto, requestStream);
+                    using (MemoryStream ms = new MemoryStream(requestCipher, 0, requestCipher.Length, false, true))
                     {
                         requestHeaders[SecureTransferHeaders.ClientId] = _clientId;
                         requestHeaders[SecureTransferHeaders.MessageType] = ((int)SecureTransferMessage.EncryptedMessage).ToString();

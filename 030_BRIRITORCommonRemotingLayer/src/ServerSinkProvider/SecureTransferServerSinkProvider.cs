@@ -220,7 +220,7 @@ namespace BRIRITOR.Common.RemotingLayer.ServerSinkProvider
                     responseHeaders = new TransportHeaders();
                     responseHeaders[SecureTransferHeaders.ClientId] = clientId;
                     responseHeaders[SecureTransferHeaders.MessageType] = ((int)SecureTransferMessage.RequestSharedKey).ToString();
-                    responseStream = new MemoryStream(sharedKeyCipher, false);
+                    responseStream = new MemoryStream(sharedKeyCipher, 0, sharedKeyCipher.Length, false, true);
 
                     _clientSessionMap[clientId] = connSession;
 
@@ -258,7 +258,7 @@ namespace BRIRITOR.Common.RemotingLayer.ServerSinkProvider
 
                         responseHeaders[SecureTransferHeaders.ClientId] = clientId;
                         responseHeaders[SecureTransferHeaders.MessageType] = ((int)SecureTransferMessage.EncryptedMessage).ToString();
-                        responseStream = new MemoryStream(messageCipher, false);
+                        responseStream = new MemoryStream(messageCipher, 0, messageCipher.Length, false, true);
 
                         Logger.LogInfo("RemotingLayer.ServerSink", "Processing [" + clientId + "]: Returning response to client");
                     }
@@ -270,7 +270,7 @@ namespace BRIRITOR.Common.RemotingLayer.ServerSinkProvider
                         responseHeaders = new TransportHeaders();
                         responseHeaders[SecureTransferHeaders.ClientId] = clientId;
                         responseHeaders[SecureTransferHeaders.MessageType] = ((int)SecureTransferMessage.InvalidSession).ToString();
-                        responseStream = new MemoryStream(new byte[0], false);
+                        responseStream = new MemoryStream(new byte[0], 0, 0, false, true);
                     }
 
                     return serverProcessing;
