@@ -99,6 +99,10 @@ namespace BRIRITOR.Common.License
             {
                 throw fnfEx;
             }
+            catch (FailToOpenContainerException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);

@@ -794,7 +794,7 @@ namespace BRIRITOR.Common.License
 				phoenixMobileLicense.InitFromLicenseCentralResult(resultString, GetLHWKey2());
 				try
 				{
-					string value = phoenixMobileLicense.GenerateCacheContent(secure: true, GetLHWKey2());
+					string value = phoenixMobileLicense.GenerateCacheContent(onlineSynced: true, GetLHWKey2());
 					// When no registered file matches, moProperty is null. The resulting exception
 					// is swallowed, so the license is returned without caching.
 					if (moProperty["cache_info"] == null)
@@ -825,7 +825,7 @@ namespace BRIRITOR.Common.License
 					{
 						PhoenixMobileLicense phoenixMobileLicense2 = new PhoenixMobileLicense(moKey);
 						phoenixMobileLicense2.InitFromCacheContent(moProperty["cache_info"], GetLHWKey2());
-						moProperty["cache_info"] = phoenixMobileLicense2.GenerateCacheContent(secure: false, GetLHWKey2());
+						moProperty["cache_info"] = phoenixMobileLicense2.GenerateCacheContent(onlineSynced: false, GetLHWKey2());
 						File.WriteAllText(moFilepath, moProperty.ExportJsonString());
 						return phoenixMobileLicense2;
 					}

@@ -46,6 +46,8 @@ namespace BRIRITOR.Common.LicenseUtils
       new RegistryNameValue() { Name = "InstallationPath" },
       new RegistryNameValue() { Name = "MobileKeyBRIRITORPlus" },
       new RegistryNameValue() { Name = "port" },
+      new RegistryNameValue() { Name = "LicenseContainerPath", DefaultValue = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Sage") + Path.DirectorySeparatorChar },
+      new RegistryNameValue() { Name = "MobileKeyPath", DefaultValue = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Sage") },
     };
 
     /// <summary>
@@ -82,6 +84,8 @@ namespace BRIRITOR.Common.LicenseUtils
       CHANNEL_PORT,
       CLIENT_PRODUCTS,
       BRANCHES,
+      BRIRITOR_LICENSE_CONTAINER_PATH = 19,
+      MOBILE_KEY_PATH,
     }
 
     public enum PARAMETER_ONLINE_UPDATER

@@ -3,10 +3,10 @@ namespace BRIRITOR.Common.LicenseUtils
   public static class StringExtension
   {
     /// <summary>
-    /// A plain static helper, not an extension method. Returns "" for null, otherwise the same
+    /// An extension method. Returns "" for null, otherwise the same
     /// string.
     /// </summary>
-    public static string NullToEmpty(string str)
+    public static string NullToEmpty(this string str)
     {
       if (str != null) { return str; }
       return "";
