@@ -16,6 +16,7 @@ namespace BRIRITOR.Phoenix.Server
         private string _ip;
         private string _serviceName = "SageBRIRITOR_Server";
         private Thread _thread = null;
+        private Logger _logger = null;
 
         public Server()
         {
@@ -68,7 +69,7 @@ namespace BRIRITOR.Phoenix.Server
                     // Instanciation du logger
                     Logger.SetDefaultLogger
                     (
-                        Logger.CreateLogger
+                        _logger = Logger.CreateLogger
                         (
                             logtype,
                             logfilepath,
@@ -90,7 +91,7 @@ namespace BRIRITOR.Phoenix.Server
 
             // Récupération des informations de connexion du serveur
             Logger.LogInfo("LicenseService", "Retrieving server settings...");
-            _ip = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_COMMON.LICenceWebService_Ip);
+            _ip = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_COMMON.SERVER_HOST);
 
             // Si on se bind sur localhost ou 127.0.0.1, on passe sur 0.0.0.0
             if (_ip.Equals("localhost", StringComparison.InvariantCultureIgnoreCase) ||
@@ -99,8 +100,8 @@ namespace BRIRITOR.Phoenix.Server
                 _ip = "0.0.0.0";
             }
 
-            _servicePort = Convert.ToInt32(RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_COMMON.LICenceWebService_ServicePort));
-            _channelPort = Convert.ToInt32(RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_COMMON.LICenceWebService_ChannelPort));
+            _servicePort = Convert.ToInt32(RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_COMMON.SERVICE_PORT));
+            _channelPort = Convert.ToInt32(RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_COMMON.CHANNEL_PORT));
 
             Logger.LogInfo("LicenseService", "Server settings retrieved");
 
@@ -133,6 +134,9 @@ namespace BRIRITOR.Phoenix.Server
             ServiceHost.Close();
 
             Logger.LogInfo("LicenseService", "Service stopped");
+
+            // Ends the log thread, so the process can exit once the service has stopped.
+            if (_logger != null) _logger.Dispose();
         }
 
         private void StartThread()
@@ -148,7 +152,16 @@ namespace BRIRITOR.Phoenix.Server
 
             // Initialisation du service (recharger les licences)
             Logger.LogInfo("LicenseService", "    -> Init service");
-            LicenseService.PreInitService();
+            try
+            {
+                LicenseService.PreInitService();
+            }
+            catch (Exception ex)
+            {
+                // The licence store failed to start (its native DLL check): the port still opens,
+                // and each call that needs the store reports that failure to its caller.
+                Logger.LogError("LicenseService", ex.Message);
+            }
 
             // Demarrage du point d'ecoute
             Logger.LogInfo("LicenseService", "    -> Open port for listening");

@@ -40,6 +40,7 @@ namespace BRIRITOR.Phoenix.Services
         /// </summary>
         public ClientSessionStatus Status { get; set; }
     }
+#if false // A second ClientSessionStatus; the code uses the one in ILicenseService.cs.
     /// <summary>
     /// 客户端状态
     /// </summary>
@@ -56,5 +57,6 @@ namespace BRIRITOR.Phoenix.Services
         /// </summary>
         Logout =1
     }
+#endif
    
 }

@@ -985,7 +985,7 @@ namespace BRIRITOR.Phoenix.Services
         {
             LicenseManager lm = new LicenseManager();
 
-            return lm.AddLicense(licenseToAdd) == LicenseManager.ErrNo.OK;
+            return lm.AddLicense(licenseToAdd) == LicenseManager.ErrNo.NoError;
         }
 
         public bool UpdateLicense(LicenseBase license)
@@ -1128,11 +1128,11 @@ namespace BRIRITOR.Phoenix.Services
 
         public string GetDBConnectionString(string productCode)
         {
-            string server = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_SUBS_CONN.DB_SERVER_ADDRESS);
+            string server = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_SUBS_CONN.DB_SERVER);
             string port = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_SUBS_CONN.DB_PORT);
             string id = "QAA";
             string pwd = "<DB_PASSWORD>";
-            string schema = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_SUBS_CONN.DB_NAME);
+            string schema = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_SUBS_CONN.MASTER_DB);
 
             if (string.IsNullOrEmpty(server)) server = "localhost";
 
@@ -1146,11 +1146,11 @@ namespace BRIRITOR.Phoenix.Services
 
         public string GetDBConnectionStringPhoenix()
         {
-            string server = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_SUBS_CONN.DB_SERVER_ADDRESS);
+            string server = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_SUBS_CONN.DB_SERVER);
             string port = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_SUBS_CONN.DB_PORT);
             string id = "PHOENIX";
             string pwd = "<DB_PASSWORD>";
-            string schema = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_SUBS_CONN.DB_NAME);
+            string schema = RegistryUtil.GetParameterValue(RegistryUtil.PARAMETER_SUBS_CONN.MASTER_DB);
 
             if (string.IsNullOrEmpty(server)) server = "localhost";
 
@@ -1298,13 +1298,13 @@ namespace BRIRITOR.Phoenix.Services
                 try
                 {
                     var result = lm.AddLicense(newlicense);
-                    if (result == LicenseManager.ErrNo.FAILED_OPEN_FILE)
+                    if (result == LicenseManager.ErrNo.FailedAccessContainer)
                     {
                         lsm.Message = "Failed to add license to License Store.";
                         lsm.BoolValue = false;
                         return lsm;
                     }
-                    else if (result == LicenseManager.ErrNo.FAILED_VERIFY_LICENSE)
+                    else if (result == LicenseManager.ErrNo.FailedVerifyLicenseCode)
                     {
                         lsm.Message = "Failed to verify license code. It could be the license you are trying to update on this machine has been deactivated and being activated on another machine.";
                         lsm.BoolValue = false;
@@ -1496,6 +1496,7 @@ namespace BRIRITOR.Phoenix.Services
             {
                 _licenseService = licenseService;
                 _thread = new System.Threading.Thread(BackgroundThread);
+                _thread.IsBackground = true; // keeps no stopped service's process alive
                 _thread.Start();
             }
 
@@ -1583,6 +1584,11 @@ namespace BRIRITOR.Phoenix.Services
                         }
                     }
                 }
+                catch (Exception e)
+                {
+                    // An exception left unhandled here would end the whole service process.
+                    ConsoleLog("UpdateLicense: Background updater stopped: " + Environment.NewLine + e.Message);
+                }
             }
 
             private void CoolOffCallback(object state)
@@ -1647,7 +1653,7 @@ namespace BRIRITOR.Phoenix.Services
                                             if (!updateInfo.CurrentLicense.VerifyLicenseCode(LicenseManager.GetHWKeyB()) || !generalProp.Equals(updateInfo.CurrentLicense.GeneralProperties))
                                             {
                                                 lm.RemoveLicense(updateInfo.LicenseId);
-                                                if (lm.AddLicense(newLicense) == LicenseManager.ErrNo.OK)
+                                                if (lm.AddLicense(newLicense) == LicenseManager.ErrNo.NoError)
                                                 {
                                                     if (updateInfo.LicenseId != newLicItem.LicenseID)
                                                     {
