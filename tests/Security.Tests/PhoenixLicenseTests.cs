@@ -83,6 +83,25 @@ namespace Security.Tests
             Assert.False(billing.IsSameFamily(new PhoenixLicenseItem { ProductCode = "UNKNOWN" }));
         }
 
+        [Fact]
+        public void MobileLicenseGroupTakesOnlyAReplyWhoseHashMatchesThisHardware()
+        {
+            string Reply(string hash) => "{\"result\":1,\"mobile_license_group\":{\"sno\":\"SN1\",\"hash_code\":\"" + hash + "\",\"license_array\":["
+                + "{\"mobile_key\":\"MK-1\",\"remark\":\"trip\",\"checkout_date\":\"2030-01-02 03:04:05\",\"valid_till_date\":\"2030-01-09 03:04:05\"}]}}";
+
+            PhoenixMobileLicenseGroup group = new PhoenixMobileLicenseGroup("PHX", "SN1", "hw1");
+            Assert.Equal(-1001, group.InitFromLicenseCentralResult(Reply("forged")));
+            Assert.Contains("hash code verification failed", group.Message);
+
+            string hash = group.CalculateHashCode();
+            Assert.Equal(1, group.InitFromLicenseCentralResult(Reply(hash)));
+            Assert.Equal("trip", group.GetAllLicenseEntries()[0].Remark);
+            Assert.Equal(-1001, new PhoenixMobileLicenseGroup("PHX", "SN1", "hw2").InitFromLicenseCentralResult(Reply(hash)));
+
+            group.RemoveExpiredEntries(new DateTime(2030, 1, 10));
+            Assert.Equal(0, group.MobileEntryCount);
+        }
+
         static PhoenixMobileLicense Mobile(DateTime checkout, DateTime validTill)
         {
             return new PhoenixMobileLicense("MK-1", "PHX", "SN0001", "", "", checkout, validTill);
