@@ -18,7 +18,7 @@ namespace Security.Tests
         [Fact]
         public void RegistryHelpersSetReadAndRenameUnderHklm()
         {
-            string root = @"SOFTWARE\SecurityTests\" + Guid.NewGuid().ToString("N");
+            string root = @"SOFTWARE\SecurityTests-" + Guid.NewGuid().ToString("N");
             Registry.LocalMachine.CreateSubKey(root + @"\Old\Child").Dispose();
             try
             {
