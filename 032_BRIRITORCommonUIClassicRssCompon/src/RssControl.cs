@@ -167,6 +167,7 @@ namespace BRIRITOR.Common.UI.ClassicRssComponent
         {
             _rssFeed.RemoveAllChannels();
             this.uxRssMsg.Text = null;
+            this.uxRssLink.Visible = false;
         }
 
         #endregion

@@ -194,6 +194,7 @@ namespace BRIRITOR.Common.UI.ClassicRssComponent
                         rssChannel.ItemListRefreshed -= new RssChannel.ItemListRefreshedEventHandler(ChannelItemListRefreshedHandler);
                     }
                     _rssChannelLut.Clear();
+                    _allChannelItems = null;
                 }
             }
         }

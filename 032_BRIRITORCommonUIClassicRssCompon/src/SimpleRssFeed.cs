@@ -153,6 +153,7 @@ namespace BRIRITOR.Common.UI.ClassicRssComponent
             if (_rssMgr != null)
             {
                 _rssMgr.RemoveAllChannels();
+                _rssItemArr = _rssMgr.AllChannelItems;
             }
         }
 
