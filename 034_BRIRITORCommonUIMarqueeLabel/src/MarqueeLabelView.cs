@@ -21,7 +21,10 @@ namespace BRIRITOR.Common.UI.MarqueeLabel
 
         public void RefreshData(MarqueeInfo[] marqueeInfo)
         {
-            pnlFlying.Controls.Clear();
+            while (pnlFlying.Controls.Count > 0)
+            {
+                pnlFlying.Controls[0].Dispose();
+            }
             int x = 0;
             foreach (MarqueeInfo aMarqueeInfo in marqueeInfo)
             {
