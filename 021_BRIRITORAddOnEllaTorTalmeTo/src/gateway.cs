@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
-using BRIRITOR.AddOn.EllaTor.TalmeTo.EllaTorService;
 using BRIRITOR.AddOn.EllaTor.TalmeTo.EllaTorStatutoryService;
 
 
