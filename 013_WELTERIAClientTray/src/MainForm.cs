@@ -55,12 +55,12 @@ namespace WELTERIA.ClientTray
             while (!cancellationToken.IsCancellationRequested)
             {
                 var pipeClient = new PipeClient(_log, ServicePipeName, 5000, cancellationToken);
-                pipeClient.OnMessage<ServiceStatus>("ServiceStatus", status => BeginInvoke(new Action(() => ShowStatus(status))));
+                pipeClient.OnMessage<ServiceStatus>("ServiceStatus", status => OnUiThread(() => ShowStatus(status)));
                 pipeClient.OnMessage<string>("StartProcess", OpenLink);
                 try
                 {
-                    _serviceChannel = await pipeClient.GetConnectedHostChannelAsync();
-                    await pipeClient.RunningTask;
+                    _serviceChannel = await pipeClient.GetConnectedHostChannelAsync().ConfigureAwait(false);
+                    await pipeClient.RunningTask.ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
@@ -71,10 +71,25 @@ namespace WELTERIA.ClientTray
                 {
                     break;
                 }
-                uxStatus.Text = "Service not available";
-                uxDetail.Text = "The WELTERIA service can't be reached.";
-                uxConnection.Visible = false;
-                await Task.Delay(3000);
+                OnUiThread(() =>
+                {
+                    uxStatus.Text = "Service not available";
+                    uxDetail.Text = "The WELTERIA service can't be reached.";
+                    uxConnection.Visible = false;
+                });
+                await Task.Delay(3000).ConfigureAwait(false);
+            }
+        }
+
+        private void OnUiThread(Action action)
+        {
+            try
+            {
+                BeginInvoke(action);
+            }
+            catch (InvalidOperationException)
+            {
+                // The form has closed meanwhile: nothing left to show.
             }
         }
 

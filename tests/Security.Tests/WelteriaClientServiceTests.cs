@@ -19,6 +19,15 @@ using Xunit;
 
 namespace Security.Tests
 {
+    /// <summary>
+    /// The tests on the fixed pipe name WELTERIAServicePipe; they run alone, after the others, as
+    /// Mono's WinForms can't pump the tray's form beside other threads' forms.
+    /// </summary>
+    [CollectionDefinition("WELTERIAServicePipe", DisableParallelization = true)]
+    public class WelteriaServicePipeCollection
+    {
+    }
+
     /// <summary>The client service (012) as mono-service runs it, against the WELTERIA cloud stand-in.</summary>
     [Collection("WELTERIAServicePipe")]
     public class WelteriaClientServiceTests : IDisposable

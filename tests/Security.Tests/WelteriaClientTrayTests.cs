@@ -22,6 +22,19 @@ namespace Security.Tests
         private MainForm _form;
         private IPipeChannel _companion;
 
+        public WelteriaClientTrayTests()
+        {
+            // Mono's pipe server leaves its pending accept listening after an earlier host in this
+            // process was cancelled, and would take the form's connection: take those up first.
+            for (int i = 0; i < 5; i++)
+            {
+                using (var stale = new System.IO.Pipes.NamedPipeClientStream(".", "WELTERIAServicePipe"))
+                {
+                    try { stale.Connect(300); } catch (Exception) { break; }
+                }
+            }
+        }
+
         /// <summary>The service's side: statuses to send on connect, requests it receives.</summary>
         private PipeHost StartHost(params object[] onConnect)
         {
@@ -37,85 +50,77 @@ namespace Security.Tests
             return host;
         }
 
-        /// <summary>One UI thread for all the forms of these tests (Mono's WinForms keeps to one).</summary>
-        private static readonly Control Ui = StartUiThread();
-
-        private static Control StartUiThread()
+        /// <summary>The form lives on the test's thread, pumped by Pump.</summary>
+        private void ShowForm()
         {
-            Control ui = null;
-            using (var ready = new ManualResetEventSlim())
-            {
-                var thread = new Thread(() =>
-                {
-                    ui = new Control();
-                    ui.CreateControl();
-                    ready.Set();
-                    Application.Run();
-                }) { IsBackground = true };
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                ready.Wait();
-            }
-            return ui;
+            _form = new MainForm();
+            _form.Show();
         }
 
-        private void ShowForm() => Ui.Invoke(new Action(() => { _form = new MainForm(); _form.Show(); }));
+        private static void Pump(Func<bool> done, string what)
+        {
+            var end = DateTime.Now.AddSeconds(30);
+            while (!done() && DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(20); }
+            Assert.True(done(), "Timed out waiting for " + what);
+        }
 
-        private string Text(string control) => (string)_form.Invoke(new Func<string>(() => _form.Controls.Find(control, true)[0].Text));
+        private string Text(string control) => _form.Controls.Find(control, true)[0].Text;
 
-        private void Click(string control) => _form.Invoke(new Action(() => ((Button)_form.Controls.Find(control, true)[0]).PerformClick()));
+        private void Click(string control) => ((Button)_form.Controls.Find(control, true)[0]).PerformClick();
+
+        private int Requests { get { lock (_requests) return _requests.Count; } }
 
         public void Dispose()
         {
-            if (_form != null && !_form.IsDisposed) _form.Invoke(new Action(_form.Close));
+            if (_form != null && !_form.IsDisposed) _form.Close();
             _hostCts.Cancel();
         }
 
         [Fact]
-        public async Task StatusMessagesShowInTheLabels()
+        public void StatusMessagesShowInTheLabels()
         {
             StartHost(ServiceStatus.Connected);
             ShowForm();
 
-            await WelteriaClientServiceTests.Until(() => Text("uxStatus") == "Connected", "Connected");
+            Pump(() => Text("uxStatus") == "Connected", "Connected");
             Assert.Equal("Connected to WELTERIA.", Text("uxDetail"));
 
-            await _companion.SendMessageAsync("ServiceStatus", ServiceStatus.Reconnecting);
-            await WelteriaClientServiceTests.Until(() => Text("uxStatus") == "Reconnecting", "Reconnecting");
+            _companion.SendMessageAsync("ServiceStatus", ServiceStatus.Reconnecting);
+            Pump(() => Text("uxStatus") == "Reconnecting", "Reconnecting");
             Assert.Equal("Connection lost, reconnecting...", Text("uxDetail"));
         }
 
         [Fact]
-        public async Task ServiceOutOfReachIsShownUntilItComes()
+        public void ServiceOutOfReachIsShownUntilItComes()
         {
             ShowForm();
 
-            await WelteriaClientServiceTests.Until(() => Text("uxStatus") == "Service not available", "the unreachable status");
+            Pump(() => Text("uxStatus") == "Service not available", "the unreachable status");
             Assert.Equal("The WELTERIA service can't be reached.", Text("uxDetail"));
 
             StartHost(ServiceStatus.Disconnected);
-            await WelteriaClientServiceTests.Until(() => Text("uxStatus") == "Disconnected", "Disconnected");
+            Pump(() => Text("uxStatus") == "Disconnected", "Disconnected");
         }
 
         [Fact]
-        public async Task ConnectionButtonAsksToConnectOrDisconnectAsTheStatusAllows()
+        public void ConnectionButtonAsksToConnectOrDisconnectAsTheStatusAllows()
         {
             StartHost(ServiceStatus.Disconnected);
             ShowForm();
-            await WelteriaClientServiceTests.Until(() => Text("uxStatus") == "Disconnected", "Disconnected");
+            Pump(() => Text("uxStatus") == "Disconnected", "Disconnected");
 
             Click("uxConnection");
-            await WelteriaClientServiceTests.Until(() => { lock (_requests) return _requests.Count == 1; }, "the connect request");
-            await _companion.SendMessageAsync("ServiceStatus", ServiceStatus.Connected);
-            await WelteriaClientServiceTests.Until(() => Text("uxStatus") == "Connected", "Connected");
+            Pump(() => Requests == 1, "the connect request");
+            _companion.SendMessageAsync("ServiceStatus", ServiceStatus.Connected);
+            Pump(() => Text("uxStatus") == "Connected", "Connected");
             Click("uxConnection");
-            await WelteriaClientServiceTests.Until(() => { lock (_requests) return _requests.Count == 2; }, "the disconnect request");
+            Pump(() => Requests == 2, "the disconnect request");
 
             Assert.Equal(new[] { "ConnectWelteria", "DisconnectWelteria" }, _requests);
         }
 
         [Fact]
-        public async Task StartProcessOpensTheLink()
+        public void StartProcessOpensTheLink()
         {
             // Under Mono the form opens links with xdg-open: a stand-in one on PATH writes the link down.
             var dir = Path.Combine(Path.GetTempPath(), "welteria-tray-" + Guid.NewGuid().ToString("N"));
@@ -130,7 +135,7 @@ namespace Security.Tests
                 StartHost(ServiceStatus.SigningIn, "http://127.0.0.1:1/signin/abc");
                 ShowForm();
 
-                await WelteriaClientServiceTests.Until(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0, "the link to be opened");
+                Pump(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0, "the link to be opened");
                 Assert.Equal("http://127.0.0.1:1/signin/abc\n", File.ReadAllText(opened));
             }
             finally
@@ -141,13 +146,13 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task CloseClosesTheForm()
+        public void CloseClosesTheForm()
         {
             ShowForm();
 
             Click("uxClose");
 
-            await WelteriaClientServiceTests.Until(() => _form.IsDisposed, "the form to close");
+            Pump(() => _form.IsDisposed, "the form to close");
         }
     }
 }
