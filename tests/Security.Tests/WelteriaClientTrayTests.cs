@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using System.Threading.Tasks;
-using System.Windows.Forms;
 using WELTERIA.ClientService;
-using WELTERIA.ClientTray;
 using WELTERIA.Client.IO.Pipes;
 using WELTERIA.Client.Win32.IO.Pipes;
 using WELTERIA.Core;
@@ -17,13 +15,53 @@ namespace Security.Tests
     [Collection("WELTERIAServicePipe")]
     public class WelteriaClientTrayTests : IDisposable
     {
+        /// <summary>
+        /// Shows the form in a process of its own (Mono's WinForms doesn't serve a form well on a
+        /// thread of a process whose other threads had forms before) and answers "text control"
+        /// with the control's text, "click control" by clicking it.
+        /// </summary>
+        private const string Driver = @"
+using System;
+using System.Threading;
+using System.Windows.Forms;
+
+static class Driver
+{
+    [STAThread]
+    static void Main()
+    {
+        var form = new WELTERIA.ClientTray.MainForm();
+        new Thread(() => Answer(form)) { IsBackground = true }.Start();
+        Application.Run(form);
+    }
+
+    static void Answer(Form form)
+    {
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            var words = line.Split(' ');
+            try
+            {
+                var control = form.Controls.Find(words[1], true)[0];
+                if (words[0] == ""click"") form.BeginInvoke(new Action(((Button)control).PerformClick));
+                else Console.WriteLine((string)form.Invoke(new Func<string>(() => control.Text)));
+            }
+            catch (Exception) { Console.WriteLine(); }
+        }
+    }
+}
+";
+
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "welteria-tray-" + Guid.NewGuid().ToString("N"));
         private readonly CancellationTokenSource _hostCts = new CancellationTokenSource();
         private readonly List<string> _requests = new List<string>();
-        private MainForm _form;
         private IPipeChannel _companion;
+        private Process _tray;
 
         public WelteriaClientTrayTests()
         {
+            Directory.CreateDirectory(_dir);
             // Mono's pipe server leaves its pending accept listening after an earlier host in this
             // process was cancelled, and would take the form's connection: take those up first.
             for (int i = 0; i < 5; i++)
@@ -36,7 +74,7 @@ namespace Security.Tests
         }
 
         /// <summary>The service's side: statuses to send on connect, requests it receives.</summary>
-        private PipeHost StartHost(params object[] onConnect)
+        private void StartHost(params object[] onConnect)
         {
             var host = new PipeHost(new Log(), "WELTERIAServicePipe");
             host.OnClientConnected += channel =>
@@ -47,33 +85,36 @@ namespace Security.Tests
             host.OnMessage("ConnectWelteria", channel => { lock (_requests) _requests.Add("ConnectWelteria"); });
             host.OnMessage("DisconnectWelteria", channel => { lock (_requests) _requests.Add("DisconnectWelteria"); });
             host.RunAsync(_hostCts.Token);
-            return host;
         }
 
-        /// <summary>The form lives on the test's thread, pumped by Pump.</summary>
-        private void ShowForm()
+        private void ShowForm(string pathPrefix = "")
         {
-            _form = new MainForm();
-            _form.Show();
+            var bin = Path.Combine(WelteriaClientServiceTests.Root, "013_WELTERIAClientTray", "bin", WelteriaClientServiceTests.Configuration, "net48");
+            File.WriteAllText(Path.Combine(_dir, "driver.cs"), Driver);
+            Process.Start(new ProcessStartInfo("mcs", "-r:System.Windows.Forms \"-r:" + bin + "/WELTERIA.ClientTray.exe\" driver.cs") { UseShellExecute = false, WorkingDirectory = _dir }).WaitForExit();
+            var info = new ProcessStartInfo("mono", "driver.exe") { UseShellExecute = false, WorkingDirectory = _dir, RedirectStandardInput = true, RedirectStandardOutput = true };
+            info.EnvironmentVariables["MONO_PATH"] = bin;
+            info.EnvironmentVariables["PATH"] = pathPrefix + Environment.GetEnvironmentVariable("PATH");
+            _tray = Process.Start(info);
         }
 
-        private static void Pump(Func<bool> done, string what)
+        private string Text(string control)
         {
-            var end = DateTime.Now.AddSeconds(30);
-            while (!done() && DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(20); }
-            Assert.True(done(), "Timed out waiting for " + what);
+            _tray.StandardInput.WriteLine("text " + control);
+            return _tray.StandardOutput.ReadLine();
         }
 
-        private string Text(string control) => _form.Controls.Find(control, true)[0].Text;
-
-        private void Click(string control) => ((Button)_form.Controls.Find(control, true)[0]).PerformClick();
+        private void Click(string control) => _tray.StandardInput.WriteLine("click " + control);
 
         private int Requests { get { lock (_requests) return _requests.Count; } }
 
+        private static void Until(Func<bool> done, string what) => WelteriaClientServiceTests.Until(done, what).Wait();
+
         public void Dispose()
         {
-            if (_form != null && !_form.IsDisposed) _form.Close();
+            if (_tray != null && !_tray.HasExited) _tray.Kill();
             _hostCts.Cancel();
+            Directory.Delete(_dir, true);
         }
 
         [Fact]
@@ -82,11 +123,11 @@ namespace Security.Tests
             StartHost(ServiceStatus.Connected);
             ShowForm();
 
-            Pump(() => Text("uxStatus") == "Connected", "Connected");
+            Until(() => Text("uxStatus") == "Connected", "Connected");
             Assert.Equal("Connected to WELTERIA.", Text("uxDetail"));
 
             _companion.SendMessageAsync("ServiceStatus", ServiceStatus.Reconnecting);
-            Pump(() => Text("uxStatus") == "Reconnecting", "Reconnecting");
+            Until(() => Text("uxStatus") == "Reconnecting", "Reconnecting");
             Assert.Equal("Connection lost, reconnecting...", Text("uxDetail"));
         }
 
@@ -95,11 +136,11 @@ namespace Security.Tests
         {
             ShowForm();
 
-            Pump(() => Text("uxStatus") == "Service not available", "the unreachable status");
+            Until(() => Text("uxStatus") == "Service not available", "the unreachable status");
             Assert.Equal("The WELTERIA service can't be reached.", Text("uxDetail"));
 
             StartHost(ServiceStatus.Disconnected);
-            Pump(() => Text("uxStatus") == "Disconnected", "Disconnected");
+            Until(() => Text("uxStatus") == "Disconnected", "Disconnected");
         }
 
         [Fact]
@@ -107,14 +148,14 @@ namespace Security.Tests
         {
             StartHost(ServiceStatus.Disconnected);
             ShowForm();
-            Pump(() => Text("uxStatus") == "Disconnected", "Disconnected");
+            Until(() => Text("uxStatus") == "Disconnected", "Disconnected");
 
             Click("uxConnection");
-            Pump(() => Requests == 1, "the connect request");
+            Until(() => Requests == 1, "the connect request");
             _companion.SendMessageAsync("ServiceStatus", ServiceStatus.Connected);
-            Pump(() => Text("uxStatus") == "Connected", "Connected");
+            Until(() => Text("uxStatus") == "Connected", "Connected");
             Click("uxConnection");
-            Pump(() => Requests == 2, "the disconnect request");
+            Until(() => Requests == 2, "the disconnect request");
 
             Assert.Equal(new[] { "ConnectWelteria", "DisconnectWelteria" }, _requests);
         }
@@ -123,36 +164,25 @@ namespace Security.Tests
         public void StartProcessOpensTheLink()
         {
             // Under Mono the form opens links with xdg-open: a stand-in one on PATH writes the link down.
-            var dir = Path.Combine(Path.GetTempPath(), "welteria-tray-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            var opened = Path.Combine(dir, "opened");
-            File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + dir + "/xdg-open").WaitForExit();
-            var path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
-            try
-            {
-                StartHost(ServiceStatus.SigningIn, "http://127.0.0.1:1/signin/abc");
-                ShowForm();
+            var opened = Path.Combine(_dir, "opened");
+            File.WriteAllText(Path.Combine(_dir, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
+            Process.Start("chmod", "+x " + _dir + "/xdg-open").WaitForExit();
+            StartHost(ServiceStatus.SigningIn, "http://127.0.0.1:1/signin/abc");
+            ShowForm(_dir + ":");
 
-                Pump(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0, "the link to be opened");
-                Assert.Equal("http://127.0.0.1:1/signin/abc\n", File.ReadAllText(opened));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", path);
-                Directory.Delete(dir, true);
-            }
+            Until(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0, "the link to be opened");
+            Assert.Equal("http://127.0.0.1:1/signin/abc\n", File.ReadAllText(opened));
         }
 
         [Fact]
         public void CloseClosesTheForm()
         {
             ShowForm();
+            Until(() => Text("uxStatus") != "", "the form");
 
             Click("uxClose");
 
-            Pump(() => _form.IsDisposed, "the form to close");
+            Until(() => _tray.HasExited, "the form to close");
         }
     }
 }
