@@ -183,7 +183,7 @@ namespace ClassicOnlineUpdater
 							fileStream.Close();
 							fileStream.Dispose();
 
-							Util.FileDelete(filename, this._deprecatedFolderPath, 0);
+							Util.FileDelete(filename, this._deprecatedFolderPath, 0, null);
 							fileStream=File.Open(
 								filename,
 								FileMode.OpenOrCreate,
@@ -227,7 +227,7 @@ namespace ClassicOnlineUpdater
 						// A mismatch removes the file, so the retry downloads it from zero.
 						if (Util.FileGetChecksum(filename)!=entry.Checksum)
 						{
-							Util.FileDelete(filename, this._deprecatedFolderPath, 0);
+							Util.FileDelete(filename, this._deprecatedFolderPath, 0, null);
 							throw new ChecksumErrorException(entry.Title, filename);
 						}
 

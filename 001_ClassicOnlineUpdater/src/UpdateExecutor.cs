@@ -656,6 +656,7 @@ namespace ClassicOnlineUpdater
                 catch { }
 
                 CloseDialog(DialogResult.OK);
+                return;
             }
             catch (ProcessErrorException ex)
             {

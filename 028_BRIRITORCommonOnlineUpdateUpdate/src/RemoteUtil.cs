@@ -24,9 +24,16 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateCore
 
             TcpChannel channel = new TcpChannel(prop, null, providerClientIp);
             if (isSecured != null)
-                channel.IsSecured = isSecured.Value;
+                SetIsSecured(channel, isSecured.Value);
             ChannelServices.RegisterChannel(channel, false);
             return channel;
+        }
+        // Kept apart so that the runtime resolves IsSecured only when a caller sets it: Mono's
+        // TcpChannel has no such property, and naming it in RegisterTcpChannel fails that method.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SetIsSecured(TcpChannel channel, bool isSecured)
+        {
+            channel.IsSecured = isSecured;
         }
         public static void UnregisterTcpChannel(TcpChannel tcpChannel)
         {
