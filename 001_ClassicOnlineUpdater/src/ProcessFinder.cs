@@ -38,10 +38,20 @@ namespace ClassicOnlineUpdater
 				string currentProcessName = Process.GetCurrentProcess().ProcessName;
                 foreach (Process process in processesToLookup)
 				{
-					if (process.ProcessName != currentProcessName)
+					// A process that has exited since the snapshot has no name any more; it is
+					// skipped like one whose modules can't be read.
+					try
 					{
-						PopulateFilepathToProcessLut(process);
+						if (process.ProcessName == currentProcessName)
+						{
+							continue;
+						}
 					}
+					catch (InvalidOperationException)
+					{
+						continue;
+					}
+					PopulateFilepathToProcessLut(process);
 				}
 			}
 			else

@@ -381,8 +381,8 @@ namespace ClassicOnlineUpdater
 			return;
 		}
 
-		this.DialogResult=dialogResult;
 		this._closeIssued=true;
+		this.DialogResult=dialogResult;
 		Close();
 	}
 

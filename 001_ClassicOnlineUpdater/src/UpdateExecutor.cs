@@ -1209,8 +1209,8 @@ namespace ClassicOnlineUpdater
                 Invoke(new CloseDialogDelegate(CloseDialog), dialogResult);
                 return;
             }
-            this.DialogResult = dialogResult;
             this._closeIssued = true;
+            this.DialogResult = dialogResult;
             Close();
         }
 
