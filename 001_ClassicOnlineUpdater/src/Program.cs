@@ -1,12 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Jayrock.Json;
 using BRIRITOR.Common.OnlineUpdate.UpdateCore;
-
-[assembly: InternalsVisibleTo("Security.Tests")]
 
 namespace ClassicOnlineUpdater
 {
