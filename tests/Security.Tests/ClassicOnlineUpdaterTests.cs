@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Windows.Forms;
 using Ionic.Zip;
 using Xunit;
 
@@ -41,45 +40,19 @@ public class ClassicOnlineUpdaterTests : IDisposable
         _f.AddPackage(updateId, zipBytes.ToArray());
     }
 
-    // Runs the updater on this thread, answering its message boxes as a user would:
-    // [Yes] to confirm a cancel, [Cancel]/[OK] to anything else. Returns its stdout and exit code.
-    private int RunUpdater(string productCode, out string output, List<string> captions)
+    private int RunUpdater(string productCode, out string output, out string[] captions)
     {
-        Timer answer = new Timer { Interval = 200 };
-        answer.Tick += delegate
-        {
-            foreach (Form box in Application.OpenForms.Cast<Form>().Where(form => form.GetType().Name == "MessageBoxForm" && !form.InvokeRequired).ToList())
-            {
-                captions.Add(box.Text);
-                box.DialogResult = box.Text == "Confirm Cancel Update" ? DialogResult.Yes : DialogResult.Cancel;
-            }
-        };
-        TextWriter stdout = Console.Out;
-        StringWriter writer = new StringWriter();
-        Console.SetOut(writer);
-        answer.Start();
-        try
-        {
-            // ExecuteAssembly, unlike a plain call, makes the updater the entry assembly it reads.
-            return AppDomain.CurrentDomain.ExecuteAssembly(Exe, new[] {
-                "Sno=SN1", "ProductCode=" + productCode, "VersionMajor=1", "VersionMinor=0", "VersionBuild=0", "VersionRevision=0",
-                "UpdateRootPath=" + _target });
-        }
-        finally
-        {
-            answer.Dispose();
-            Console.SetOut(stdout);
-            output = writer.ToString();
-        }
+        return _f.Client.RunUpdater(Exe, new[] {
+            "Sno=SN1", "ProductCode=" + productCode, "VersionMajor=1", "VersionMinor=0", "VersionBuild=0", "VersionRevision=0",
+            "UpdateRootPath=" + _target }, out output, out captions);
     }
 
     [Fact]
     public void UpdateBringsAPackageThroughTheServiceToTheTargetFolder()
     {
         AddPackage("APP_1.0.0.1", new Dictionary<string, string> { { "readme.txt", "new" }, { "bin/tool.txt", "tool" } });
-        List<string> captions = new List<string>();
 
-        int exitCode = RunUpdater("APP", out string output, captions);
+        int exitCode = RunUpdater("APP", out string output, out string[] captions);
 
         Assert.Equal(0, exitCode);
         Assert.Equal(new[] {
@@ -99,9 +72,8 @@ public class ClassicOnlineUpdaterTests : IDisposable
         // The custom task after the files are applied can't be started: the user cancels at the prompt.
         AddPackage("ROLL_1.0.0.1", new Dictionary<string, string> {
             { "readme.txt", "new" }, { "bin/tool.txt", "tool" }, { "TEMPORARY/UpdateCustomTask3.exe", "not a program" } });
-        List<string> captions = new List<string>();
 
-        int exitCode = RunUpdater("ROLL", out string output, captions);
+        int exitCode = RunUpdater("ROLL", out string output, out string[] captions);
 
         Assert.Equal(0, exitCode);
         Assert.EndsWith("{\"Type\":\"UpdateResult\",\"Value\":{\"Result\":\"Cancel\",\"ErrorCode\":0}}" + Environment.NewLine, output);

@@ -6,10 +6,73 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
+using System.Windows.Forms;
 using BRIRITOR.Common.OnlineUpdate.UpdateCore;
 using Jayrock.Json;
+using Jayrock.Json.Conversion;
 using Microsoft.Win32;
 using Xunit;
+
+// The update clients (028's UpdateService, the updater 001) run in an application domain of their
+// own: 028 registers a plain TCP channel for all tcp:// addresses, which must not meet the channels
+// of other tests.
+public class UpdateClient : MarshalByRefObject
+{
+    public string GetCatalog(string productCode, string versionMajor)
+    {
+        return UpdateService.GetCatalog("SN1", productCode, versionMajor, "0", "0", "0", null).ToJson().ToString();
+    }
+
+    // Reads a package through GetResource from a position, then drops the stream.
+    public byte[] Read(string entryJson, long position, int count)
+    {
+        string request = new JsonObject { { "UpdateCatalog.Entry", JsonConvert.Import(entryJson) }, { "Sno", "SN1" } }.ToString();
+        using (UpdateResource resource = UpdateService.GetResource(request))
+        using (Stream stream = resource.OpenStream())
+        {
+            stream.ReadTimeout = 30000;
+            stream.Position = position;
+            MemoryStream buffer = new MemoryStream();
+            byte[] chunk = new byte[0x8000];
+            int read;
+            while (buffer.Length < count && (read = stream.Read(chunk, 0, (int)Math.Min(chunk.Length, count - buffer.Length))) > 0)
+                buffer.Write(chunk, 0, read);
+            return buffer.ToArray();
+        }
+    }
+
+    // Runs the updater on this thread, answering its message boxes as a user would: [Yes] to
+    // confirm a cancel, [Cancel]/[OK] to anything else. Gives its stdout and the boxes' captions.
+    public int RunUpdater(string exe, string[] args, out string output, out string[] captions)
+    {
+        System.Collections.Generic.List<string> shown = new System.Collections.Generic.List<string>();
+        System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 200 };
+        answer.Tick += delegate
+        {
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(form => form.GetType().Name == "MessageBoxForm" && !form.InvokeRequired).ToList())
+            {
+                shown.Add(box.Text);
+                box.DialogResult = box.Text == "Confirm Cancel Update" ? DialogResult.Yes : DialogResult.Cancel;
+            }
+        };
+        TextWriter stdout = Console.Out;
+        StringWriter writer = new StringWriter();
+        Console.SetOut(writer);
+        answer.Start();
+        try
+        {
+            // ExecuteAssembly, unlike a plain call, makes the updater the entry assembly it reads.
+            return AppDomain.CurrentDomain.ExecuteAssembly(exe, args);
+        }
+        finally
+        {
+            answer.Dispose();
+            Console.SetOut(stdout);
+            output = writer.ToString();
+            captions = shown.ToArray();
+        }
+    }
+}
 
 // The update server stand-in and the update service (029, under mono-service) on free loopback
 // ports, shared by the tests of the service and of the updater (001).
@@ -18,8 +81,10 @@ public class UpdateServiceFixture : IDisposable
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "updatesvc-" + Guid.NewGuid().ToString("N"));
     public string Packages { get { return Path.Combine(Dir, "packages"); } }
     public string Store { get { return Path.Combine(Dir, "store"); } }
+    public readonly UpdateClient Client;
     private readonly UpdateServer.UpdateServer _server;
     private readonly Process _service;
+    private readonly AppDomain _clientDomain;
     private readonly object _oldPort;
     private const string PortKey = @"SOFTWARE\Sage Software\Common";
 
@@ -54,6 +119,9 @@ public class UpdateServiceFixture : IDisposable
         _service = Process.Start(new ProcessStartInfo("mono-service",
             "--no-daemon -l:" + Path.Combine(Dir, "service.lock") + " -d:" + bin + " " + Path.Combine(bin, "UpdateService.exe"))
             { UseShellExecute = false });
+        _clientDomain = AppDomain.CreateDomain("UpdateClients", null,
+            new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile });
+        Client = (UpdateClient)_clientDomain.CreateInstanceAndUnwrap(typeof(UpdateClient).Assembly.FullName, typeof(UpdateClient).FullName);
         for (int i = 0; i < 150; i++)
         {
             try { using (new TcpClient("127.0.0.1", servicePort)) return; }
@@ -64,6 +132,7 @@ public class UpdateServiceFixture : IDisposable
 
     public void Dispose()
     {
+        AppDomain.Unload(_clientDomain);
         Process.Start("kill", "-TERM " + _service.Id).WaitForExit();
         if (!_service.WaitForExit(20000))
             _service.Kill();
@@ -96,7 +165,8 @@ public class UpdateServiceFixture : IDisposable
     }
 }
 
-[CollectionDefinition("UpdateService")]
+// Run alone, after the parallel tests: the updater's WinForms dialogs meet no other test's.
+[CollectionDefinition("UpdateService", DisableParallelization = true)]
 public class UpdateServiceCollection : ICollectionFixture<UpdateServiceFixture> { }
 
 [Collection("UpdateService")]
@@ -106,28 +176,13 @@ public class UpdateServiceTests
 
     public UpdateServiceTests(UpdateServiceFixture fixture) { _f = fixture; }
 
-    private static string Request(JsonObject entry)
-    {
-        return new JsonObject { { "UpdateCatalog.Entry", entry }, { "Sno", "SN1" } }.ToString();
-    }
-
-    private static byte[] ReadAll(Stream stream, int count)
-    {
-        MemoryStream buffer = new MemoryStream();
-        byte[] chunk = new byte[0x8000];
-        int read;
-        while (buffer.Length < count && (read = stream.Read(chunk, 0, (int)Math.Min(chunk.Length, count - buffer.Length))) > 0)
-            buffer.Write(chunk, 0, read);
-        return buffer.ToArray();
-    }
-
     [Fact]
     public void CatalogComesFromTheServerThroughTheService()
     {
         string checksum = _f.AddPackage("CAT_2.1.0.5", new byte[] { 1, 2, 3 });
         _f.AddPackage("CAT_2.0.0.0", new byte[] { 4 });
 
-        UpdateCatalog catalog = UpdateService.GetCatalog("SN1", "CAT", "2", "0", "0", "0", null);
+        UpdateCatalog catalog = new UpdateCatalog(_f.Client.GetCatalog("CAT", "2"));
 
         Assert.Equal(1, catalog.EntryCount);
         Assert.Equal(checksum, catalog["CAT_2.1.0.5"].Checksum);
@@ -140,23 +195,12 @@ public class UpdateServiceTests
         byte[] content = new byte[300000];
         new Random(7).NextBytes(content);
         _f.AddPackage("RES_1.0.0.1", content);
-        UpdateCatalog.Entry entry = UpdateService.GetCatalog("SN1", "RES", "1", "0", "0", "0", null)["RES_1.0.0.1"];
+        string entry = new UpdateCatalog(_f.Client.GetCatalog("RES", "1"))["RES_1.0.0.1"].ToJson().ToString();
 
-        byte[] head;
-        using (UpdateResource resource = UpdateService.GetResource(Request(entry.ToJson())))
-        using (Stream stream = resource.OpenStream())
-            head = ReadAll(stream, 100000);
+        byte[] head = _f.Client.Read(entry, 0, 100000);
         // The server's copy changes: a second download would no longer match the checksum.
         File.WriteAllBytes(Path.Combine(_f.Packages, "RES_1.0.0.1.zip"), new byte[10]);
-
-        byte[] tail;
-        using (UpdateResource resource = UpdateService.GetResource(Request(entry.ToJson())))
-        using (Stream stream = resource.OpenStream())
-        {
-            stream.ReadTimeout = 30000;
-            stream.Position = head.Length;
-            tail = ReadAll(stream, int.MaxValue);
-        }
+        byte[] tail = _f.Client.Read(entry, head.Length, int.MaxValue);
 
         Assert.Equal(content, head.Concat(tail).ToArray());
         Assert.Equal(content, File.ReadAllBytes(Path.Combine(_f.Store, "RES_1.0.0.1.zip")));
@@ -166,11 +210,10 @@ public class UpdateServiceTests
     public void PackageNotMatchingItsChecksumIsRefused()
     {
         _f.AddPackage("BAD_1.0.0.1", new byte[] { 9, 9, 9 });
-        JsonObject entry = UpdateService.GetCatalog("SN1", "BAD", "1", "0", "0", "0", null)["BAD_1.0.0.1"].ToJson();
+        JsonObject entry = new UpdateCatalog(_f.Client.GetCatalog("BAD", "1"))["BAD_1.0.0.1"].ToJson();
         entry["checksum"] = new string('0', 32);
 
-        using (UpdateResource resource = UpdateService.GetResource(Request(entry)))
-            Assert.ThrowsAny<Exception>(() => resource.OpenStream());
+        Assert.ThrowsAny<Exception>(() => _f.Client.Read(entry.ToString(), 0, 1));
         Assert.False(File.Exists(Path.Combine(_f.Store, "BAD_1.0.0.1.zip")));
     }
 }
