@@ -78,12 +78,8 @@ public class MarqueeLabelTests : IDisposable
     [Fact]
     public void FeedThatCannotBeFetchedShowsTheThreeFallbackLines()
     {
-        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-        closed.Start();
-        int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-        closed.Stop();
-
-        _label.AddRSS("http://127.0.0.1:" + port + "/feed.xml");
+        // Nothing listens on port 1 here, so the fetch is refused.
+        _label.AddRSS("http://127.0.0.1:1/feed.xml");
         Assert.True(Until(() => Items.Length == 3, 20));
         Assert.All(Items, l => Assert.Equal("www.software-vendor.example", l.Links[0].LinkData));
     }
