@@ -10,7 +10,8 @@ namespace BRIRITOR.Network.LicenseConnector
     public class ConnectedFeedbackForm : Form
     {
         #region Constants
-        private const String URL_SEND_USER_FEEDBACK = "https://license.example/feedbackapi/product_feedback_submit.php";
+        // The appSetting FeedbackURL of the program's .config, when given, replaces the address.
+        private static readonly String URL_SEND_USER_FEEDBACK = System.Configuration.ConfigurationManager.AppSettings["FeedbackURL"] ?? "https://license.example/feedbackapi/product_feedback_submit.php";
         #endregion
 
         #region Inner classes

@@ -1,5 +1,6 @@
 using Jayrock.Json.Conversion;
 using Jayrock.Json;
+using AlvoLin;
 
 namespace BRIRITOR.Network.LicenseConnector
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using BRIRITOR.Phoenix.Infrastructure.Common.Utils;
+using BRIRITOR.Common.LicenseUtils;
 
 namespace BRIRITOR.Network.LicenseConnector
 {
@@ -14,7 +14,7 @@ namespace BRIRITOR.Network.LicenseConnector
         /// <summary>
         /// Starts as an empty set so getters and setters work when no settings file exists yet.
         /// </summary>
-        private PropertySetVer1 _settings = new PropertySetVer1("{}");
+        private PropertySetV1 _settings = new PropertySetV1("{}");
         private string _settingFilepath;
 
         public DateTime RentalExpiryWarnTimestamp
@@ -85,7 +85,7 @@ namespace BRIRITOR.Network.LicenseConnector
 
             if (File.Exists(this._settingFilepath))
             {
-                this._settings = new PropertySetVer1(File.ReadAllText(this._settingFilepath));
+                this._settings = new PropertySetV1(File.ReadAllText(this._settingFilepath));
             }
         }
 

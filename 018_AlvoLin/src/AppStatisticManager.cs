@@ -9,6 +9,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using Jayrock.Json;
+using BRIRITOR.Common.License.Base;
+using BRIRITOR.Network.LicenseConnector;
 
 namespace AlvoLin
 {
@@ -588,7 +590,7 @@ namespace AlvoLin
                   postValues["product_code"] = _productCode;
                   postValues["sno"] = _sno;
                   postValues["entry_list"] = entryListSB.ToString();
-                  WebUtil.PostData(UrlConsts.ProductStatisticSubmit, postValues);
+                  new ServerResultBase(WebUtil.PostData(UrlConsts.ProductStatisticSubmit, postValues));
                 }
                 catch (ServerResultErrorException exception)
                 {

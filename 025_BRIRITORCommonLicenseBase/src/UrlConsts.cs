@@ -33,6 +33,7 @@ namespace BRIRITOR.Common.License.Base
         public static string OnlineDeactivation { get; } = BaseUrl + "online_deactivation.php";
         public static string OnlineLicense { get; } = BaseUrl + "online_get_license.php";
         public static string UpdateAppVersion { get; } = BaseUrl + "online_set_version.php";
+        public static string ProductStatisticSubmit { get; } = BaseUrl + "product_statistic_submit.php";
 
         public static string RequestSecureMobileLicense { get; } = BaseUrl + "secure_mobile_license.php";
         public static string ConfirmSecureMobileLicense { get; } = BaseUrl + "confirm_secure_mobile_license.php";
