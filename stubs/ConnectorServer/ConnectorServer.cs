@@ -1,7 +1,7 @@
 // Stand-in for the maker's feedback and product-statistics web endpoints, which can't be had:
 // a plain HTTP server on 127.0.0.1 that takes the form POSTs of 008 ConnectedFeedbackForm
 // (.../product_feedback_submit.php) and 018 AppStatisticManager (.../product_statistic_submit.php),
-// checks their fields, keeps what arrives, and answers the JSON {"result", "message"} they read.
+// checks their fields, keeps what arrives (printing each answer), and answers the JSON {"result", "message"} they read.
 // A missing field is answered with result -1 (the client retries), an entry_list that is no JSON
 // array with -100 (the client drops the batch), each with the reason.
 using System;
@@ -24,7 +24,7 @@ namespace ConnectorServer
         private readonly HttpListener _listener = new HttpListener();
         private readonly Thread _thread;
 
-        /// <summary>Every accepted post, with the file name it was posted to as "path".</summary>
+        /// <summary>Every post, with the address it was posted to as "path" and the answer's "result".</summary>
         public List<NameValueCollection> Received { get; } = new List<NameValueCollection>();
 
         public ConnectorServer(int port)
@@ -68,29 +68,28 @@ namespace ConnectorServer
             NameValueCollection form;
             using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
                 form = HttpUtility.ParseQueryString(reader.ReadToEnd());
+            int result = 1;
+            string message = required == FeedbackFields ? "Feedback received." : null;
             foreach (string field in required)
                 if (string.IsNullOrEmpty(form[field]))
-                    return Reply(-1, "Missing field '" + field + "'.");
-
-            string message = "Feedback received.";
-            if (required == StatisticFields)
+                {
+                    result = -1;
+                    message = "Missing field '" + field + "'.";
+                    break;
+                }
+            if (message == null)
             {
                 object[] entries;
                 try { entries = new JavaScriptSerializer().DeserializeObject(form["entry_list"]) as object[]; }
                 catch (ArgumentException) { entries = null; }
-                if (entries == null)
-                    return Reply(-100, "entry_list is not a JSON array.");
-                message = entries.Length + " entries received.";
+                result = entries == null ? -100 : 1;
+                message = entries == null ? "entry_list is not a JSON array." : entries.Length + " entries received.";
             }
             form["path"] = path;
+            form["result"] = result.ToString();
             lock (Received)
                 Received.Add(form);
-            Console.WriteLine("{0} {1}: {2}", DateTime.Now, path, message);
-            return Reply(1, message);
-        }
-
-        private static string Reply(int result, string message)
-        {
+            Console.WriteLine("{0} {1}: {2} {3}", DateTime.Now, path, result, message);
             return new JavaScriptSerializer().Serialize(new Dictionary<string, object> { { "result", result }, { "message", message } });
         }
 
