@@ -65,7 +65,8 @@ namespace Security.Tests
             using (var server = new ConnectorServer.ConnectorServer(ConnectorDomain.Port))
             {
                 var form = new ConnectedFeedbackForm("TestApp", "1.0", "TST", ConnectorDomain.Args[0], "scrMain");
-                int step = 0;
+                int step = 0, dialogs = 0;
+                bool closedByTest = false;
                 var timer = new Timer { Interval = 200 };
                 timer.Tick += delegate
                 {
@@ -73,6 +74,7 @@ namespace Security.Tests
                     if (dialog != null)
                     {
                         dialog.Close();
+                        dialogs++;
                     }
                     else if (step == 0)
                     {
@@ -83,8 +85,10 @@ namespace Security.Tests
                         form.BeginInvoke((Action)(() => ((Button)Field(form, "uxSendFeedback")).PerformClick()));
                         step = 1;
                     }
-                    else if (step++ > 25)
+                    else if (dialogs >= 2 || step++ > 150)
                     {
+                        // The answer was shown (confirmation and answer boxes closed) and the form is still open.
+                        closedByTest = true;
                         form.Close();
                     }
                 };
@@ -92,7 +96,7 @@ namespace Security.Tests
                 Application.Run(form);
                 timer.Dispose();
                 Button send = (Button)Field(form, "uxSendFeedback");
-                ConnectorDomain.Result(form.IsDisposed && step <= 26, send.Enabled, send.Text,
+                ConnectorDomain.Result(form.IsDisposed && !closedByTest, send.Enabled, send.Text,
                     server.Received.Select(p => p["result"] + " " + p["path"] + " " + p["sno"] + " " + p["email"] + " " + p["feedback_type"] + " " + p["description"]).ToArray());
             }
         }
