@@ -656,6 +656,7 @@ namespace ClassicOnlineUpdater
                 catch { }
 
                 CloseDialog(DialogResult.OK);
+                return;
             }
             catch (ProcessErrorException ex)
             {
@@ -1208,8 +1209,8 @@ namespace ClassicOnlineUpdater
                 Invoke(new CloseDialogDelegate(CloseDialog), dialogResult);
                 return;
             }
-            this.DialogResult = dialogResult;
             this._closeIssued = true;
+            this.DialogResult = dialogResult;
             Close();
         }
 
