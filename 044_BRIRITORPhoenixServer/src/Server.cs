@@ -152,16 +152,7 @@ namespace BRIRITOR.Phoenix.Server
 
             // Initialisation du service (recharger les licences)
             Logger.LogInfo("LicenseService", "    -> Init service");
-            try
-            {
-                LicenseService.PreInitService();
-            }
-            catch (Exception ex)
-            {
-                // The licence store failed to start (its native DLL check): the port still opens,
-                // and each call that needs the store reports that failure to its caller.
-                Logger.LogError("LicenseService", ex.Message);
-            }
+            LicenseService.PreInitService();
 
             // Demarrage du point d'ecoute
             Logger.LogInfo("LicenseService", "    -> Open port for listening");

@@ -1584,11 +1584,6 @@ namespace BRIRITOR.Phoenix.Services
                         }
                     }
                 }
-                catch (Exception e)
-                {
-                    // An exception left unhandled here would end the whole service process.
-                    ConsoleLog("UpdateLicense: Background updater stopped: " + Environment.NewLine + e.Message);
-                }
             }
 
             private void CoolOffCallback(object state)

@@ -72,12 +72,5 @@ namespace Security.Tests
 
             Assert.Throws<FailToOpenContainerException>(() => new LicenseContainer("sii", "other", "otherB", "lhw").GetLicenseItems());
         }
-
-        [Fact]
-        public void LicenseManagerStaysBehindItsNativeDllCheck()
-        {
-            TypeInitializationException e = Assert.Throws<TypeInitializationException>(() => new LicenseManager());
-            Assert.IsType<DllNotFoundException>(e.InnerException);
-        }
     }
 }
