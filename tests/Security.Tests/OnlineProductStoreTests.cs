@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
+using BRIRITOR.Common.OnlineProductStore.Common;
 using BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm;
 using Xunit;
 
@@ -59,52 +60,38 @@ namespace Security.Tests
             _store = store;
         }
 
-        private class Host : IPurchaseFormControl
-        {
-            public PurchasePageBase CurrentPage { get; set; }
-            public PurchaseInfo PurchaseInfo { get; } = new PurchaseInfo();
-            public PurchasePageType PageType { get; set; }
-            public string AcceptButtonLabel { get; set; }
-            public bool EnableAcceptButton { get; set; }
-            public bool ShowPrintButton { get; set; }
-            public string Title { get; set; }
-        }
-
-        private static Form Show(Control page)
-        {
-            Form form = new Form();
-            page.Dock = DockStyle.Fill;
-            form.Controls.Add(page);
-            form.Show();
-            return form;
-        }
-
         /// <summary>
-        /// Runs the action while a timer answers the modal dialogs it opens; returns the texts of
-        /// the message boxes that the handler closed.
+        /// Shows the dialog modally while a timer plays the user: each tick closes an open message
+        /// box (keeping its text), or else, while no busy dialog is up, tries the next step, which
+        /// returns false until it can act. Steps click through BeginInvoke, so the dialogs a click
+        /// opens don't hold the timer.
         /// </summary>
-        private static List<string> RunAnswering(Action action, Func<Form, bool> answer = null)
+        private static List<string> ShowPlayed(Form dialog, params Func<bool>[] steps)
         {
             List<string> messages = new List<string>();
-            using (Timer timer = new Timer { Interval = 50 })
+            int next = 0;
+            int deadline = Environment.TickCount + 60000;
+            using (Timer timer = new Timer { Interval = 100 })
             {
                 timer.Tick += (s, e) =>
                 {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                    if (box != null)
                     {
-                        if (form.GetType().Name == "MessageBoxForm")
-                        {
-                            messages.Add(string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)) + GetMessage(form));
-                            form.Close();
-                        }
-                        else if (answer != null && answer(form))
-                        {
-                            return;
-                        }
+                        messages.Add(GetMessage(box));
+                        box.Close();
+                    }
+                    else if (!Application.OpenForms.OfType<BusyProcessingDialog>().Any() && next < steps.Length && steps[next]())
+                    {
+                        next++;
+                    }
+                    else if (Environment.TickCount > deadline)
+                    {
+                        dialog.Close();
                     }
                 };
                 timer.Start();
-                action();
+                dialog.ShowDialog();
             }
             return messages;
         }
@@ -115,72 +102,95 @@ namespace Security.Tests
             return field == null ? "" : (string)field.GetValue(messageBox);
         }
 
-        private static Host OrderHost(string quantity)
+        private static bool Click(Form form, string button)
         {
-            Host host = new Host();
-            host.PurchaseInfo.OrderParameters["product_code"] = "PAYROLL";
-            host.PurchaseInfo.OrderParameters["quantity"] = quantity;
-            host.PurchaseInfo.OrderParameters["unit_price"] = "150.50";
-            return host;
+            return Click((Button)form.Controls.Find(button, true).Single());
+        }
+
+        private static bool Click(Button button)
+        {
+            button.BeginInvoke((Action)(() => button.PerformClick()));
+            return true;
+        }
+
+        private static PurchaseInfo Order(string quantity)
+        {
+            PurchaseInfo info = new PurchaseInfo();
+            info.OrderParameters["product_code"] = "PAYROLL";
+            info.OrderParameters["quantity"] = quantity;
+            info.OrderParameters["unit_price"] = "150.50";
+            return info;
         }
 
         [Fact]
-        public void SummaryPageBuildsItsTableFromTheStoreAnswer()
+        public void PurchaseDialogShowsTheSummaryComputedFromTheOrder()
         {
-            Host host = OrderHost("2");
-            PurchasePagePurchaseSummary page = new PurchasePagePurchaseSummary(host);
-            using (Form form = Show(page))
+            PurchaseInfo info = Order("2");
+            string cell = null;
+            int entries = 0;
+            using (PurchaseLicenseForm dialog = new PurchaseLicenseForm(info, PurchasePage.PurchaseSummary))
             {
-                page.OnActivate(false);
+                ShowPlayed(dialog, () =>
+                {
+                    if (dialog.CurrentPage == null || !dialog.EnableAcceptButton) return false;
+                    Control panel = dialog.CurrentPage.Controls.Find("uxItemLayoutPanel", true).Single();
+                    entries = panel.Controls.Count;
+                    cell = ((TableLayoutPanel)panel.Controls[1]).GetControlFromPosition(3, 1).Text;
+                    return Click(dialog, "uxCancel");
+                });
 
-                Assert.True(host.EnableAcceptButton);
-                Assert.Null(host.AcceptButtonLabel);
-                Assert.Equal("MYR 301.00", host.PurchaseInfo.PaymentAmountLabel);
-                Control panel = page.Controls.Find("uxItemLayoutPanel", true).Single();
-                // The table's title, the table and the footer line.
-                Assert.Equal(3, panel.Controls.Count);
-                TableLayoutPanel table = (TableLayoutPanel)panel.Controls[1];
-                Assert.Equal("MYR 301.00", table.GetControlFromPosition(3, 1).Text);
-                Assert.Equal(PurchasePage.OnlinePayment, page.OnAccept());
+                Assert.Equal(DialogResult.Cancel, dialog.DialogResult);
+                Assert.Equal("Selection Summary", dialog.Title);
+                Assert.Equal("&Accept", dialog.Controls.Find("uxAccept", true).Single().Text);
+                Assert.True(dialog.ShowPrintButton);
+            }
+            Assert.Equal("MYR 301.00", info.PaymentAmountLabel);
+            // The table's title, the table and the footer line.
+            Assert.Equal(3, entries);
+            Assert.Equal("MYR 301.00", cell);
+        }
+
+        [Fact]
+        public void SummaryThatTheStoreRefusesKeepsAcceptDisabled()
+        {
+            using (PurchaseLicenseForm dialog = new PurchaseLicenseForm(Order("many"), PurchasePage.PurchaseSummary))
+            {
+                List<string> messages = ShowPlayed(dialog, () => dialog.CurrentPage != null && Click(dialog, "uxCancel"));
+
+                Assert.False(dialog.EnableAcceptButton);
+                Assert.Contains("needs product_code, quantity and unit_price", Assert.Single(messages));
             }
         }
 
         [Fact]
-        public void SummaryPageThatTheStoreRefusesKeepsAcceptDisabled()
+        public void PurchaseGoesThroughThePaymentConfirmationAndEndsInTheStoresDecline()
         {
-            Host host = OrderHost("many");
-            PurchasePagePurchaseSummary page = new PurchasePagePurchaseSummary(host);
-            using (Form form = Show(page))
-            {
-                List<string> messages = RunAnswering(() => page.OnActivate(false));
-
-                Assert.False(host.EnableAcceptButton);
-                Assert.Contains(messages, m => m.Contains("needs product_code, quantity and unit_price"));
-            }
-        }
-
-        [Fact]
-        public void PaymentIsDeclinedAndThePageSaysSo()
-        {
-            Host host = OrderHost("2");
-            PurchaseInfo info = host.PurchaseInfo;
-            info.PurchaseSummary = new GroupedTableInfo((Jayrock.Json.JsonObject)Jayrock.Json.Conversion.JsonConvert.Import("{\"table_groups\":[]}"));
+            PurchaseInfo info = Order("2");
             info.CreditCardInfo = new CreditCardInfo { CardHolder = "ANN LEE", Number1 = "4111", Number2 = "1111", Number3 = "1111", Number4 = "1111", ExpMonth = "12", ExpYear = "30" };
             bool succeeded = false;
             info.PurchaseSuccessful += (sno, code) => succeeded = true;
-            PurchasePagePaymentConfirmation page = new PurchasePagePaymentConfirmation(host);
-            using (Form form = Show(page))
+            string cardShown = null, acceptLabel = null;
+            using (PurchaseLicenseForm dialog = new PurchaseLicenseForm(info, PurchasePage.PurchaseSummary))
             {
-                page.OnActivate(false);
-                Assert.Equal("4111-1111-1111-1111", page.Controls.Find("uxCreditCardNo", true).Single().Text);
+                List<string> messages = ShowPlayed(dialog,
+                    () => dialog.CurrentPage != null && dialog.EnableAcceptButton && Click(dialog, "uxAccept"),
+                    () =>
+                    {
+                        // Accept on a chargeable summary answers OnlinePayment, which goes on to the confirmation.
+                        if (dialog.Title != "Payment Confirmation") return false;
+                        acceptLabel = dialog.Controls.Find("uxAccept", true).Single().Text;
+                        cardShown = dialog.CurrentPage.Controls.Find("uxCreditCardNo", true).Single().Text;
+                        return Click(dialog, "uxAccept");
+                    });
 
-                Assert.Equal(PurchasePage.Failed, page.OnAccept());
-
-                Assert.Contains("Payment declined", info.ErrorMessage);
-                Assert.False(succeeded);
-                Assert.Null(info.CreditCardInfo);
-                Assert.Equal("", page.Controls.Find("uxCreditCardNo", true).Single().Text ?? "");
+                Assert.Equal(DialogResult.Abort, dialog.DialogResult);
+                Assert.Contains("Payment declined: the order has not been paid.", Assert.Single(messages));
             }
+            Assert.Equal("Confirm and Pay &Now", acceptLabel);
+            Assert.Equal("4111-1111-1111-1111", cardShown);
+            Assert.Contains("Payment declined", info.ErrorMessage);
+            Assert.False(succeeded);
+            Assert.Null(info.CreditCardInfo);
         }
 
         private static void Fill(NewCustomerForm form)
@@ -198,26 +208,39 @@ namespace Security.Tests
             form.Controls.Find("uxLoginPwConfirm", true).Single().Text = "secret1";
         }
 
+        private static T OpenForm<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+        }
+
         [Fact]
         public void NewCustomerFormRegistersACustomerAfterTheEmailIsConfirmed()
         {
             using (NewCustomerForm form = new NewCustomerForm("ann@example.com", false))
             {
-                form.Show();
-                Fill(form);
-                Button ok = (Button)form.Controls.Find("uxOk", true).Single();
+                bool retried = false;
+                List<string> messages = ShowPlayed(form,
+                    () => { Fill(form); return Click(form, "uxOk"); },
+                    () =>
+                    {
+                        // A wrong code is refused and the dialog stays open for another.
+                        VerifyEmailDialog verify = OpenForm<VerifyEmailDialog>();
+                        if (verify == null || _store.FindOutput("MAIL ann@example.com ") == null) return false;
+                        verify.Controls.Find("uxCode", true).Single().Text = "000";
+                        return Click((Button)verify.AcceptButton);
+                    },
+                    () =>
+                    {
+                        VerifyEmailDialog verify = OpenForm<VerifyEmailDialog>();
+                        if (verify == null || verify.Controls.Find("uxCode", true).Single().Text != "000") return false;
+                        verify.Controls.Find("uxCode", true).Single().Text = _store.FindOutput("MAIL ann@example.com ").Split(' ').Last();
+                        retried = true;
+                        return Click((Button)verify.AcceptButton);
+                    });
 
-                List<string> messages = RunAnswering(() => ok.PerformClick(), dialog =>
-                {
-                    string mail = _store.FindOutput("MAIL ann@example.com ");
-                    if (!(dialog is VerifyEmailDialog) || mail == null) return false;
-                    dialog.Controls.Find("uxCode", true).Single().Text = mail.Split(' ').Last();
-                    ((Button)dialog.AcceptButton).PerformClick();
-                    return true;
-                });
-
-                Assert.Empty(messages);
-                Assert.NotNull(form.CustomerInfo);
+                Assert.Contains("Invalid confirmation code.", Assert.Single(messages));
+                Assert.True(retried);
+                Assert.Equal(DialogResult.OK, form.DialogResult);
                 Assert.StartsWith("C", form.CustomerInfo.CompanyId);
                 Assert.Equal("ann@example.com", form.CustomerInfo.Email);
                 Assert.Equal("XuxCompanyName", form.CustomerInfo.Name);
@@ -227,17 +250,21 @@ namespace Security.Tests
         [Theory]
         [InlineData("ab@")]
         [InlineData("ann@example")]
-        public void NewCustomerFormRefusesAMalformedEmail(string email)
+        public void NewCustomerFormRefusesAMalformedEmailAndStaysOpen(string email)
         {
             using (NewCustomerForm form = new NewCustomerForm(email, false))
             {
-                form.Show();
-                Fill(form);
-                Button ok = (Button)form.Controls.Find("uxOk", true).Single();
-
-                List<string> messages = RunAnswering(() => ok.PerformClick());
+                string typed = null;
+                List<string> messages = ShowPlayed(form,
+                    () => { Fill(form); return Click(form, "uxOk"); },
+                    () =>
+                    {
+                        typed = form.Controls.Find("uxCompanyName", true).Single().Text;
+                        return Click(form, "uxCancel");
+                    });
 
                 Assert.Contains(messages, m => m.Contains("incorrect email format"));
+                Assert.Equal("XuxCompanyName", typed);
                 Assert.Null(form.CustomerInfo);
                 Assert.Null(_store.FindOutput("MAIL " + email + " "));
             }

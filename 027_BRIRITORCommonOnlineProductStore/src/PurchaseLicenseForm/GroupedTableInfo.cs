@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using BRIRITOR.Common.OnlineProductStore.Common;
+using ServerResultBase = BRIRITOR.Network.LicenseConnector.ServerResultBase;
 using Jayrock.Json;
 
 namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Windows.Forms;
 using Jayrock.Json;
 using BRIRITOR.Common.OnlineProductStore.Common;
+using ServerResultBase = BRIRITOR.Network.LicenseConnector.ServerResultBase;
 
 namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
 {
@@ -106,7 +107,6 @@ namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
             // uxOk
             // 
             this.uxOk.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.uxOk.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.uxOk.Location = new System.Drawing.Point(366, 422);
             this.uxOk.Name = "uxOk";
             this.uxOk.Size = new System.Drawing.Size(75, 23);
@@ -691,8 +691,6 @@ namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
         {
             if (!VerifyInputFields())
             {
-                // uxOk has DialogResult.OK, so clicking it would close the form. Resetting to None
-                // keeps the form open so the user can correct the field that was flagged.
                 DialogResult = DialogResult.None;
                 return;
             }
@@ -750,6 +748,7 @@ namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
                     BusyProcessingDialog.Run(this, "Please wait while registering new customer...", "Registering New Customer",
                         new BusyProcessingDialog.ThreadFunction(OnlineRegisterNewCustomer), new object[] { postParam });
                 }
+                DialogResult = DialogResult.OK;
             }
             catch (Exception ex)
             {

@@ -8,6 +8,200 @@ using System.Drawing;
 
 namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
 {
+    /// <summary>
+    /// The purchase dialog: shows one purchase page at a time, beginning with the page the host
+    /// names, and moves on to the page that Accept returns. Success closes it with OK, Failed
+    /// shows the order's error message and closes it with Abort.
+    /// </summary>
+    public class PurchaseLicenseForm : Form, IPurchaseFormControl
+    {
+        /// <summary>
+        /// A page left for the next one, with the dialog's settings as that page had them.
+        /// </summary>
+        private class PageState
+        {
+            public PurchasePageBase Page;
+            public PurchasePageType PageType;
+            public string Title, AcceptButtonLabel;
+            public bool EnableAcceptButton, ShowPrintButton;
+        }
+
+        private PurchaseInfo _purchaseInfo;
+        private PurchasePage _firstPage;
+        private PurchasePageBase _currentPage;
+        private Stack<PageState> _previousPages = new Stack<PageState>();
+        private string _acceptButtonLabel;
+        private bool _showPrintButton;
+        private Label uxTitle;
+        private Panel uxPagePanel;
+        private Button uxPrint;
+        private Button uxBack;
+        private Button uxAccept;
+        private Button uxCancel;
+
+        public PurchaseLicenseForm(PurchaseInfo purchaseInfo, PurchasePage firstPage)
+        {
+            _purchaseInfo = purchaseInfo;
+            _firstPage = firstPage;
+
+            uxTitle = new Label() { Location = new Point(12, 12), Size = new Size(496, 24), Name = "uxTitle" };
+            uxTitle.Font = new Font(uxTitle.Font.FontFamily, 12, FontStyle.Bold);
+            uxPagePanel = new Panel() { Location = new Point(12, 44), Size = new Size(496, 346), Name = "uxPagePanel" };
+            uxPrint = new Button() { Location = new Point(12, 400), Text = "&Print", Name = "uxPrint", Visible = false };
+            uxBack = new Button() { Location = new Point(205, 400), Text = "< &Back", Name = "uxBack", Enabled = false };
+            uxAccept = new Button() { Location = new Point(286, 400), Size = new Size(140, 23), Text = "&Accept", Name = "uxAccept" };
+            uxCancel = new Button() { Location = new Point(432, 400), Text = "&Cancel", Name = "uxCancel" };
+            uxPrint.Click += new EventHandler(uxPrint_Click);
+            uxBack.Click += new EventHandler(uxBack_Click);
+            uxAccept.Click += new EventHandler(uxAccept_Click);
+            uxCancel.Click += new EventHandler(uxCancel_Click);
+
+            Text = "Purchase License";
+            ClientSize = new Size(520, 435);
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterParent;
+            Controls.AddRange(new Control[] { uxTitle, uxPagePanel, uxPrint, uxBack, uxAccept, uxCancel });
+        }
+
+        public PurchasePageBase CurrentPage { get { return _currentPage; } }
+
+        public PurchaseInfo PurchaseInfo { get { return _purchaseInfo; } }
+
+        public PurchasePageType PageType { get; set; }
+
+        /// <summary>
+        /// Null gives the button its own text.
+        /// </summary>
+        public string AcceptButtonLabel
+        {
+            get { return _acceptButtonLabel; }
+            set { _acceptButtonLabel = value; uxAccept.Text = value ?? "&Accept"; }
+        }
+
+        public bool EnableAcceptButton
+        {
+            get { return uxAccept.Enabled; }
+            set { uxAccept.Enabled = value; }
+        }
+
+        public bool ShowPrintButton
+        {
+            get { return _showPrintButton; }
+            set { _showPrintButton = uxPrint.Visible = value; }
+        }
+
+        private delegate void SetTitleDelegate(string title);
+
+        /// <summary>
+        /// A page may set the title from the busy dialog's worker thread.
+        /// </summary>
+        public string Title
+        {
+            get { return uxTitle.Text; }
+            set
+            {
+                if (InvokeRequired)
+                {
+                    Invoke(new SetTitleDelegate(t => Title = t), value);
+                    return;
+                }
+                uxTitle.Text = value;
+            }
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            GoTo(_firstPage);
+        }
+
+        /// <summary>
+        /// A page that the project doesn't hold goes on to the next one in PurchasePage's order
+        /// that it holds.
+        /// </summary>
+        private void GoTo(PurchasePage page)
+        {
+            if (page == PurchasePage.Success)
+            {
+                DialogResult = DialogResult.OK;
+                return;
+            }
+            if (page == PurchasePage.Failed)
+            {
+                MessageBox.Show(this, _purchaseInfo.ErrorMessage);
+                DialogResult = DialogResult.Abort;
+                return;
+            }
+
+            if (_currentPage != null)
+            {
+                _previousPages.Push(new PageState() { Page = _currentPage, PageType = PageType, Title = Title, AcceptButtonLabel = AcceptButtonLabel,
+                    EnableAcceptButton = EnableAcceptButton, ShowPrintButton = ShowPrintButton });
+            }
+            PurchasePageBase next = null;
+            for (; next == null; page++)
+            {
+                switch (page)
+                {
+                    case PurchasePage.ExtraInfo: next = new PurchasePageExtraInfo(this); break;
+                    case PurchasePage.PurchaseSummary: next = new PurchasePagePurchaseSummary(this); break;
+                    case PurchasePage.PaymentConfirmation: next = new PurchasePagePaymentConfirmation(this); break;
+                }
+            }
+            ShowPage(next, false);
+        }
+
+        private void ShowPage(PurchasePageBase page, bool backFromNextPage)
+        {
+            uxPagePanel.Controls.Clear();
+            page.Dock = DockStyle.Fill;
+            uxPagePanel.Controls.Add(page);
+            _currentPage = page;
+            page.OnActivate(backFromNextPage);
+            uxBack.Enabled = _previousPages.Count > 0 && (PageType == PurchasePageType.NormalPage || PageType == PurchasePageType.IntermediatePage);
+        }
+
+        private void uxAccept_Click(object sender, EventArgs e)
+        {
+            GoTo(_currentPage.OnAccept());
+        }
+
+        private void uxBack_Click(object sender, EventArgs e)
+        {
+            _currentPage.Dispose();
+            PageState previous = _previousPages.Pop();
+            PageType = previous.PageType;
+            Title = previous.Title;
+            AcceptButtonLabel = previous.AcceptButtonLabel;
+            EnableAcceptButton = previous.EnableAcceptButton;
+            ShowPrintButton = previous.ShowPrintButton;
+            ShowPage(previous.Page, true);
+        }
+
+        private void uxCancel_Click(object sender, EventArgs e)
+        {
+            if (_currentPage == null || _currentPage.OnCancel())
+            {
+                DialogResult = DialogResult.Cancel;
+            }
+        }
+
+        private void uxPrint_Click(object sender, EventArgs e)
+        {
+            using (FormPrinter printer = new FormPrinter() { RootControl = _currentPage })
+            {
+                try
+                {
+                    printer.Print();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(this, ex.Message);
+                }
+            }
+        }
+    }
+
     class TableItem
     {
         public string[] ValueArr { get { return _valueArr; } }

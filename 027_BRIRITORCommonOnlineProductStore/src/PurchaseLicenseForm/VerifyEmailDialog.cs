@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Drawing;
 using System.Windows.Forms;
 using BRIRITOR.Common.OnlineProductStore.Common;
+using ServerResultBase = BRIRITOR.Network.LicenseConnector.ServerResultBase;
 
 namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
 {
@@ -24,7 +25,7 @@ namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
 
             uxMessage = new Label() { Location = new Point(12, 12), Size = new Size(300, 40), Text = string.Format("A confirmation code has been sent to {0}. Please enter it below.", email) };
             uxCode = new TextBox() { Location = new Point(12, 58), Size = new Size(300, 20), Name = "uxCode" };
-            uxOk = new Button() { Location = new Point(156, 90), Text = "&OK", DialogResult = DialogResult.OK };
+            uxOk = new Button() { Location = new Point(156, 90), Text = "&OK" };
             uxCancel = new Button() { Location = new Point(237, 90), Text = "&Cancel", DialogResult = DialogResult.Cancel };
             uxOk.Click += new EventHandler(uxOk_Click);
 
@@ -72,6 +73,7 @@ namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
             {
                 BusyProcessingDialog.Run(this, "Verifying confirmation code...", "Verify Email",
                     new BusyProcessingDialog.ThreadFunction(PostToStore), "https://license.example/storeapi/verify_email.php", param);
+                DialogResult = DialogResult.OK;
             }
             catch (Exception ex)
             {
