@@ -98,15 +98,14 @@ namespace ConnectorServer
             _listener.Close();
         }
 
-        /// <summary>ConnectorServer.exe [port]: serves on 127.0.0.1 (port 8089 unless given) until Enter or a signal.</summary>
+        /// <summary>ConnectorServer.exe [port]: serves on 127.0.0.1 (port 8089 unless given) until stopped with kill.</summary>
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8089;
             using (new ConnectorServer(port))
             {
-                Console.WriteLine("Listening on http://127.0.0.1:{0}/", port);
-                if (Console.In.ReadLine() == null)
-                    Thread.Sleep(Timeout.Infinite);
+                Console.WriteLine("Listening on http://127.0.0.1:{0}/ (stop it with kill)", port);
+                Thread.Sleep(Timeout.Infinite);
             }
         }
     }
