@@ -54,7 +54,6 @@ namespace Jayrock.Json
         public int ToInt32() { return Convert.ToInt32(ToDecimal()); }
         public long ToInt64() { return Convert.ToInt64(ToDecimal()); }
         public decimal ToDecimal() { return decimal.Parse(ToString(), NumberStyles.Float, CultureInfo.InvariantCulture); }
-        public double ToDouble() { return double.Parse(ToString(), NumberStyles.Float, CultureInfo.InvariantCulture); }
         public override string ToString() { return _value ?? "0"; }
     }
 

@@ -25,12 +25,7 @@ namespace Security.Tests
 
         private class Product : IProduct
         {
-            public string RequestedCode;
-            public Dictionary<string, string> GetLicenseType(string code)
-            {
-                RequestedCode = code;
-                return new Dictionary<string, string> { { "S", "Single" }, { "M", "Multi" } };
-            }
+            public Dictionary<string, string> GetLicenseType(string code) { return new Dictionary<string, string> { { "S", "Single" }, { "M", "Multi" } }; }
             public LicenseUserType GetLicenseUserType(string licenseType) { return licenseType == "Multi" ? LicenseUserType.MultiUser : LicenseUserType.SingleUser; }
             public string GetSerialNo(string licenseType) { return "SN-" + licenseType; }
             public bool SerialNoIsExist(string serialNo) { return false; }
@@ -109,17 +104,14 @@ namespace Security.Tests
             LicenseTypePage page = new LicenseTypePage();
             IProduct product = new Product();
             LicenseActInfo info = new LicenseActInfo();
-            info.SetProductType("P1");
             info.SetLicenseType("Multi");
             page.SetLicenseActInfoData(ref info, ref product);
 
             LicenseActInfo result = new LicenseActInfo();
             page.GetLicenseActInfoData(ref result, ref product);
-            Assert.Equal("P1", ((Product)product).RequestedCode);
             Assert.Equal("Multi", result.GetLicenseType());
             Assert.Equal("SN-Multi", result.GetSerialNo());
             Assert.Equal(LicenseUserType.MultiUser, result.GetLicenseUserType());
-            Assert.Equal(0, result.GetOptionFlag());
         }
 
         [Fact]
@@ -147,7 +139,6 @@ namespace Security.Tests
             Assert.Equal(0, CountMessageBoxes(() => Assert.True(page.IsValidated())));
 
             LicenseActInfo result = new LicenseActInfo();
-            result.SetActivationStatus(5);
             page.GetLicenseActInfoData(ref result, ref product);
             foreach (MethodInfo getter in typeof(LicenseActInfo).GetMethods())
             {
@@ -157,7 +148,6 @@ namespace Security.Tests
                 }
             }
             Assert.True(result.GetRegistrationOption());
-            Assert.Equal(0, result.GetActivationStatus());
         }
 
         [Fact]

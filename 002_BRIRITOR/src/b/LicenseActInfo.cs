@@ -126,7 +126,6 @@ namespace b
 
         private string productType;
         public string GetProductType() { return productType; }
-        public void SetProductType(string value) { productType = value; }
 
         private string serialNo;
         public string GetSerialNo() { return serialNo; }
@@ -137,11 +136,9 @@ namespace b
         public void SetRegistrationOption(bool value) { registrationOption = value; }
 
         private int activationStatus;
-        public int GetActivationStatus() { return activationStatus; }
         public void SetActivationStatus(int value) { activationStatus = value; }
 
         private int optionFlag;
-        public int GetOptionFlag() { return optionFlag; }
         public void SetOptionFlag(int value) { optionFlag = value; }
 
         private LicenseUserType licenseUserType;

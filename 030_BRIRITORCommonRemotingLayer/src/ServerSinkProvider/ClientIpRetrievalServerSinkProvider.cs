@@ -1,4 +1,3 @@
-using System.Collections;
 using System.IO;
 using System.Net;
 using System.Runtime.Remoting.Channels;
@@ -15,10 +14,6 @@ namespace BRIRITOR.Common.RemotingLayer.ServerSinkProvider
         private IServerChannelSinkProvider _nextProvider;
 
         public ClientIpRetrievalServerSinkProvider()
-        {
-        }
-
-        public ClientIpRetrievalServerSinkProvider(IDictionary properties, ICollection providerData)
         {
         }
 
