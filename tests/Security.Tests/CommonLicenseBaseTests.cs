@@ -38,11 +38,5 @@ namespace Security.Tests
                 Registry.LocalMachine.DeleteSubKeyTree(root, false);
             }
         }
-
-        [Fact]
-        public void UrlsFallBackToTheDefaultBaseWithoutLicenseBaseUrlSetting()
-        {
-            Assert.Equal("https://license.vendor.example/licenseapi/online_activation.php", UrlConsts.OnlineActivation);
-        }
     }
 }

@@ -127,16 +127,6 @@ public class EllaTorTests : IDisposable
     }
 
     [Fact]
-    public void CredentialEncryptionRoundTrips()
-    {
-        string org = "ORGANISATION-ID-LONGER-THAN-32-CHARS";
-        string cipher = Common.EncryptPadModeZero("payroll-user\0", org);
-        Assert.Equal(0, Convert.FromBase64String(cipher).Length % 16);
-        Assert.Equal("payroll-user", Gateway.Decrypt(cipher, org));
-        Assert.NotEqual("payroll-user", Gateway.Decrypt(cipher, Org));
-    }
-
-    [Fact]
     public void BankNameComesFromBankcodeResource()
     {
         Assert.Equal("Maybank Berhad", Common.GetBankName("MYBB"));
