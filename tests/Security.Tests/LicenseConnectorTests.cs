@@ -122,6 +122,52 @@ namespace Security.Tests
             Assert.Equal(new[] { "-1 /feedbackapi/product_feedback_submit.php  ann@example.com BugReport The report prints twice." }, (string[])result[3]);
         }
 
+        private class Page : IWizardPage
+        {
+            public int PageId { get; set; }
+            public string PageName { get { return "Page " + PageId; } }
+            public Control PageControl { get; } = new Label();
+            public bool IsEndPage { get; set; }
+            public int Next, Prev;
+            public event PageStatusUpdate PageStatusUpdateEvent;
+            public void OnActivated() { PageStatusUpdateEvent(true, true); }
+            public int OnNextPage() { return Next; }
+            public int OnPrevPage() { return Prev; }
+        }
+
+        [Fact]
+        public void WizardPageManagerShowsThePagesNextAndBackLeadTo()
+        {
+            var first = new Page { PageId = 1, Next = 2 };
+            var end = new Page { PageId = 2, Prev = 1, IsEndPage = true };
+            var box = new GroupBox();
+            var next = new Button();
+            var back = new Button();
+            using (var form = new Form())
+            {
+                form.Controls.AddRange(new Control[] { box, next, back });
+                form.Show();
+                var wizard = new WizardPageManager(box, next, back);
+                wizard.AddPage(end);
+                wizard.AddFirstPage(first);
+                Application.DoEvents();
+                Assert.Equal("Page 1", box.Text);
+                Assert.Same(first.PageControl, box.Controls.Cast<Control>().Single());
+                Assert.False(back.Enabled);
+
+                next.PerformClick();
+                Assert.Same(end.PageControl, box.Controls.Cast<Control>().Single());
+                Assert.True(back.Enabled);
+                Assert.Equal("&Finish", next.Text);
+                Assert.Equal(DialogResult.OK, next.DialogResult);
+
+                back.PerformClick();
+                Assert.Same(first.PageControl, box.Controls.Cast<Control>().Single());
+                Assert.False(back.Enabled);
+                Assert.Equal("&Next", next.Text);
+            }
+        }
+
         [Fact]
         public void UserSettingsKeepTheWarningDatesInTheirFile()
         {
