@@ -175,7 +175,7 @@ namespace ClassicOnlineUpdater
 
 					// Finds the topmost missing ancestor. For C:\a\b\c with only C:\a existing,
 					// firstCreationPath ends as C:\a\b, and Undo deletes that whole subtree.
-					for (string parentPath = Path.GetDirectoryName(_directoryPath); !Directory.Exists(parentPath); parentPath = Path.GetDirectoryName(parentPath))
+					for (string parentPath = Path.GetDirectoryName(_directoryPath); parentPath != null && !Directory.Exists(parentPath); parentPath = Path.GetDirectoryName(parentPath))
 					{
 						firstCreationPath = parentPath;
 					}
@@ -349,6 +349,7 @@ namespace ClassicOnlineUpdater
 					// The overwrite flag is false because the destination was just moved away. A
 					// file reappearing there makes the copy throw rather than be replaced.
 					Util.FileCopy(_sourceFilepath, _destinationFilepath, false, 0, null);
+					_copied = true;
 					Logger.LogInfo(String.Format("Action: File copied from '{0}' to '{1}'.", _sourceFilepath, _destinationFilepath));
 				}
 				catch (Exception ex)
@@ -363,7 +364,7 @@ namespace ClassicOnlineUpdater
 				try
 				{
 					// Undo may run from DoAction after a failed Do. A copy that never happened
-					// makes the FileDelete calls here act on a file that was not written.
+					// makes the FileDelete call in the first branch act on a file that was not written.
 					if (_backupFilepath != null)
 					{
 						//
@@ -377,7 +378,7 @@ namespace ClassicOnlineUpdater
 						Util.FileMove(_backupFilepath, _destinationFilepath, 0, null);
 						Logger.LogInfo(String.Format("Undo: Restored overwritten file '{0}'.", _destinationFilepath));
 					}
-					else
+					else if (_copied)
 					{
 						//
 						// File did not exist before.
@@ -417,6 +418,7 @@ namespace ClassicOnlineUpdater
 			protected string _deprecatedFolderPath;
 
 			protected string _backupFilepath;
+			private bool _copied;
 		}
 
 		private class ActionServiceSetStatus : Action
@@ -475,14 +477,17 @@ namespace ClassicOnlineUpdater
 
 			public override void Undo()
 			{
+				if (!_originalStatus.HasValue)
+				{
+					return;
+				}
 				ServiceController controller = Util.GetServiceController(_serviceName);
 				if (controller != null)
 				{
 					try
 					{
-						// Undo throws if Do left _originalStatus null, which happens when the
-						// service was missing and no original status was passed in. It is not
-						// caught below, because the read is outside the try.
+						// Do leaves _originalStatus null when the service was missing and no
+						// original status was passed in. Undo then returns before this point.
 						Util.ServiceSetStatus(controller, _originalStatus.Value, TimeoutMilliseconds, null);
 						Logger.LogInfo(String.Format("Undo: Service '{0}' set to status '{1}'.", _serviceName, EnumToName<ServiceControllerStatus>.GetName(_originalStatus.Value)));
 					}
