@@ -23,6 +23,12 @@ namespace Security.Tests
 
             public decimal Add(decimal a, decimal b) => a + b;
 
+            public async Task<decimal> MultiplyAsync(decimal a, decimal b)
+            {
+                await Task.Yield();
+                return a * b;
+            }
+
             public Task PopulateAppContextListAsync(List<ClientAppContext> appContextList, IJsonValue requestorContext)
             {
                 appContextList.Add(new ClientAppContext { ContextId = "C1", ContextName = "Company 1" });
@@ -106,6 +112,7 @@ namespace Security.Tests
             var sum = Send(dispatcher, "RPC", "calc", "Add", "{\"b\":2.5,\"a\":1}");
             Assert.False(sum.IsFailure());
             Assert.Equal("3.5", sum.Content.SerializeToString());
+            Assert.Equal("7.5", Send(dispatcher, "RPC", "Calc", "MultiplyAsync", "{\"a\":3,\"b\":2.5}").Content.SerializeToString());
 
             var contexts = Send(dispatcher, "SYS", "Other", "GetAppContext", "{}");
             Assert.Equal("C1", ((JsonObject)((JsonArray)contexts.Content).Single()).GetValueOrDefault("ContextId").MapTo<string>());

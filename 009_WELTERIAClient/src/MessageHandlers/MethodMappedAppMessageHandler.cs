@@ -28,15 +28,22 @@ namespace WELTERIA.Client.MessageHandlers
                 this.Signature = GenerateSignature(this.MethodInfo.Name, this.MethodInfo.GetParameters().Select(p => p.Name));
             }
 
-            public Task<IJsonValue> InvokeAsync(object app, JsonObject jsonParams)
+            public async Task<IJsonValue> InvokeAsync(object app, JsonObject jsonParams)
             {
                 // Parameters are bound by name; a field missing from the request falls back to
                 // GetValueOrDefault's result before MapTo.
                 var param = this.MethodInfo.GetParameters().Select(p => jsonParams.GetValueOrDefault(p.Name).MapTo(p.ParameterType)).ToArray();
-                // Runs synchronously; a method returning Task is wrapped as its Task object, not
-                // awaited.
+                // A method returning Task is awaited, and the Task's result, if any, is used.
                 var result = this.MethodInfo.Invoke(app, param);
-                return Task.FromResult(result.ToJsonValue());
+                if (result is Task task)
+                {
+                    await task;
+                    var returnType = this.MethodInfo.ReturnType;
+                    result = returnType.IsGenericType && returnType.GetGenericTypeDefinition() == typeof(Task<>)
+                        ? returnType.GetProperty("Result").GetValue(task)
+                        : null;
+                }
+                return result.ToJsonValue();
             }
 
             /// <summary>
