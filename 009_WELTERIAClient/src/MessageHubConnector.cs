@@ -508,7 +508,8 @@ namespace WELTERIA.Client
                     {
                         try
                         {
-                            using (StreamContent requestContent = new StreamContent(uploadStream))
+                            StreamContent requestContent = new StreamContent(uploadStream);
+                            using (autoCloseStream ? requestContent : null)
                             {
                                 using (var response = await _httpClient.SendAsync(HttpMethod.Put, uploadUri, requestContent, cancellationToken))
                                 {
