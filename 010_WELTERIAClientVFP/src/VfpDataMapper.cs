@@ -92,7 +92,7 @@ namespace WELTERIA.Client.VFP
                 case TypeCode.DateTime:
                     // Dates become text with millisecond precision and no zone, for example
                     // 2020-01-02 03:04:05.678; DateTimeKind is dropped.
-                    return ((DateTime)obj).ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    return ((DateTime)obj).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture);
                 case TypeCode.Object:
                     // Already-mapped containers pass through as they are, so mapping the same
                     // value twice changes nothing.
@@ -140,12 +140,15 @@ namespace WELTERIA.Client.VFP
 
         private static VfpObject MapFromObject(object obj)
         {
-            // Indexer properties would throw inside GetValue, because no index arguments are
-            // passed.
+            // Indexer properties are left out, since GetValue passes no index arguments.
             var properties = obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetProperty);
             var vfpObject = new VfpObject();
             foreach (var p in properties)
             {
+                if (p.GetIndexParameters().Length > 0)
+                {
+                    continue;
+                }
                 vfpObject.SetData(p.Name, p.GetValue(obj));
             }
             return vfpObject;
