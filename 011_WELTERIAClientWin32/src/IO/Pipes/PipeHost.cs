@@ -403,6 +403,12 @@ namespace WELTERIA.Client.Win32.IO.Pipes
                     PipeAccessRights.ReadWrite,
                     AccessControlType.Allow));
 
+                // The companion runs in the user's session; callers from other machines are refused.
+                pipeSecurity.AddAccessRule(new PipeAccessRule(
+                    identity: new SecurityIdentifier(WellKnownSidType.NetworkSid, null),
+                    PipeAccessRights.FullControl,
+                    AccessControlType.Deny));
+
                 pipeSecurity.AddAccessRule(new PipeAccessRule(
                     identity: WindowsIdentity.GetCurrent().Owner,
                     PipeAccessRights.FullControl,
