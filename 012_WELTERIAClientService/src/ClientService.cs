@@ -110,7 +110,7 @@ namespace WELTERIA.ClientService
             _welteriaSuspendCancellationSource?.Cancel();
             _welteriaSuspendCancellationSource = null;
             // Wait for the service to stop.
-            _welteriaServiceRunTask?.Wait(waitTimeout);
+            _welteriaServiceRunTask?.ContinueWith(_ => { }).Wait(waitTimeout);
         }
 
         public void ResetWelteriaConnection()
@@ -164,8 +164,8 @@ namespace WELTERIA.ClientService
                     // the current user name.
                     clientId = System.Net.Dns.GetHostName();
                     var domainName = "." + System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().DomainName;
-                    // The domain suffix is appended only when the host name already ends with it.
-                    if (clientId.EndsWith(domainName, StringComparison.CurrentCultureIgnoreCase))
+                    // The domain suffix is appended only when there is a domain and the host name does not already end with it.
+                    if (domainName.Length > 1 && !clientId.EndsWith(domainName, StringComparison.CurrentCultureIgnoreCase))
                     {
                         clientId += domainName;
                     }
