@@ -164,9 +164,12 @@ namespace AlvoLin {
             }
             // Remaining system types, or user classes
             jsonWriter.WriteStartObject();
-            // Only public instance properties are written, in reflection order. Each value
+            // Only public instance non-indexer properties are written, in reflection order. Each value
             // recurses through WriteJson, so any getter that throws aborts the whole conversion.
             foreach (PropertyInfo prop in objType.GetProperties(BindingFlags.GetProperty | BindingFlags.Instance | BindingFlags.Public)) {
+                if (prop.GetIndexParameters().Length > 0) {
+                    continue;
+                }
                 jsonWriter.WriteMember(prop.Name);
                 WriteJson(jsonWriter, prop.GetValue(obj, null));
             }
