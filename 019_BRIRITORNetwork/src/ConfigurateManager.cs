@@ -94,6 +94,7 @@ namespace BRIRITOR.Network
 
 				foreach(XmlNode keysNode in node.ChildNodes)
 				{
+					if( keysNode.Attributes == null || keysNode.Attributes["key"] == null ) continue;
 					if( keysNode.Attributes["key"].Value == keyName )
 					{
 						value = keysNode.Attributes["value"].Value.ToString();	
@@ -149,6 +150,7 @@ namespace BRIRITOR.Network
 				// Every entry with a matching key is updated, so duplicates all receive newValue.
 				foreach(XmlNode keysNode in node)
 				{
+					if(keysNode.Attributes == null || keysNode.Attributes["key"] == null) continue;
 					if(keysNode.Attributes["key"].Value == strKey)
 						keysNode.Attributes["value"].Value = newValue;
 				}
@@ -181,6 +183,7 @@ namespace BRIRITOR.Network
 
 			foreach(XmlNode keysNode in node)
 			{
+				if(keysNode.Attributes == null || keysNode.Attributes["key"] == null) continue;
 				if(keysNode.Attributes["key"].Value == strKey)
 					return true;
 			}

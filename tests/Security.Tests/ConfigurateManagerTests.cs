@@ -32,6 +32,15 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void KeysAreFoundPastACommentInAppSettings()
+        {
+            var m = new ConfigurateManager();
+            m.SetConfigurePath(Config("<configuration><appSettings><!-- server --><add key=\"portno\" value=\"3737\"/></appSettings></configuration>"));
+            Assert.Equal("3737", m.OpenKey("portno"));
+            Assert.Equal(1, m.UpdateKey("portno", "4040"));
+        }
+
+        [Fact]
         public void MissingKeyOrFileIsReportedAndUnreadableFileThrows()
         {
             var m = new ConfigurateManager();
