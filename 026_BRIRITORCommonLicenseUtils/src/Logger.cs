@@ -108,6 +108,7 @@ namespace BRIRITOR.Common.LicenseUtils
       _logFileMaxChar = logFileMaxChar;
       _logEncoding = logEncoding;
       _logThread = new Thread(LogThread);
+      _logThread.IsBackground = true;
       _logThread.Start();
     }
 
@@ -327,6 +328,21 @@ namespace BRIRITOR.Common.LicenseUtils
               Thread.Sleep(1000);
             }
           }
+        }
+
+        // Text queued before Dispose set the flag is written once more here.
+        lock (this)
+        {
+          log = _logQueue.ToString();
+          _logQueue = new StringBuilder();
+        }
+        if (log.Length > 0)
+        {
+          try
+          {
+            logWriter.Write(log);
+          }
+          catch (Exception) { }
         }
       }
     }

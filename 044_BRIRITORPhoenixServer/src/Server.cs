@@ -135,7 +135,7 @@ namespace BRIRITOR.Phoenix.Server
 
             Logger.LogInfo("LicenseService", "Service stopped");
 
-            // Ends the log thread, so the process can exit once the service has stopped.
+            // Writes what is still queued and ends the log thread.
             if (_logger != null) _logger.Dispose();
         }
 
