@@ -259,7 +259,7 @@ namespace BRIRITOR.Common.LicenseUtils
       object rootElement = ExportJson();
       // A string root yields its bare text, not a quoted JSON string; only nested strings get JSON
       // quoting.
-      return rootElement.ToString();
+      return (rootElement == null) ? null : rootElement.ToString();
     }
 
     private object ExportJson()
