@@ -2,7 +2,9 @@
 // The pages post to https://license.store.example/storeapi/… and https://license.example/storeapi/…;
 // a program points them here through its proxy setting (app.config <defaultProxy>, or
 // WebRequest.DefaultWebProxy): this process is that HTTP proxy on 127.0.0.1 and answers the
-// tunnelled HTTPS itself with a self-signed certificate (the pages accept any certificate).
+// tunnelled HTTPS itself with a self-signed certificate for both names, made on the first start
+// and kept next to this program (ProductStore.pfx); the pages check it, so a program trusts its
+// public part once: cert-sync --user ProductStore.crt.
 // It computes the order summary from the posted fields, registers customers whose e-mail was
 // confirmed (the confirmation "e-mail" is a line on standard output), and answers every payment
 // as unpaid (declined).
@@ -17,14 +19,25 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json.Nodes;
 
+var pfxPath = Path.Combine(AppContext.BaseDirectory, "ProductStore.pfx");
+if (!File.Exists(pfxPath))
+{
+    using var rsa = RSA.Create(2048);
+    var request = new CertificateRequest("CN=license.store.example", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+    var names = new SubjectAlternativeNameBuilder();
+    names.AddDnsName("license.store.example");
+    names.AddDnsName("license.example");
+    request.CertificateExtensions.Add(names.Build());
+    using var created = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(5));
+    File.WriteAllBytes(pfxPath, created.Export(X509ContentType.Pfx));
+    File.WriteAllText(Path.ChangeExtension(pfxPath, ".crt"), created.ExportCertificatePem());
+}
+var certificate = X509CertificateLoader.LoadPkcs12FromFile(pfxPath, null);
 var listener = new TcpListener(IPAddress.Loopback, args.Length > 0 ? int.Parse(args[0]) : 0);
 listener.Start();
 Console.WriteLine("PORT " + ((IPEndPoint)listener.LocalEndpoint).Port);
 Console.Out.Flush();
 
-using var rsa = RSA.Create(2048);
-var request = new CertificateRequest("CN=license.store.example", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
 var store = new Store();
 
 while (true)

@@ -15,7 +15,8 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Starts the store stand-in (stubs/ProductStore) and points this process's proxy setting at it.
+    /// Starts the store stand-in (stubs/ProductStore), trusts its certificate (the pages check it) and
+    /// points this process's proxy setting at it.
     /// </summary>
     public sealed class ProductStoreFixture : IDisposable
     {
@@ -24,13 +25,18 @@ namespace Security.Tests
 
         public ProductStoreFixture()
         {
-            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
-            _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(root, "stubs/ProductStore/bin/Debug/net10.0/ProductStore.dll") + "\" 0")
+            string standIn = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/ProductStore/bin/Debug/net10.0"));
+            _process = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(standIn, "ProductStore.dll") + "\" 0")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
             int port = int.Parse(_process.StandardOutput.ReadLine().Split(' ')[1]);
+            using (var trust = Process.Start(new ProcessStartInfo("cert-sync", "--user \"" + Path.Combine(standIn, "ProductStore.crt") + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                trust.StandardOutput.ReadToEnd();
+                trust.WaitForExit();
+            }
             new System.Threading.Thread(() =>
             {
                 string line;

@@ -15,7 +15,7 @@ namespace BRIRITOR.Common.OnlineProductStore.Common {
         /// Static constructor.
         /// </summary>
         static WebUtil() {
-            // Overrides the ServerCertificateValidationCallback to be a blanket 'yes me'.
+            // Overrides the ServerCertificateValidationCallback to accept only certificates without policy errors.
             // Required trick from http://stackoverflow.com/questions/567905/how-to-validate-the-authentication-part-of-a-soap-web-reference-call-with-client
             ServicePointManager.ServerCertificateValidationCallback += BypassCertificatePolicy;
         }
@@ -78,12 +78,10 @@ namespace BRIRITOR.Common.OnlineProductStore.Common {
         }
 
         /// <summary>
-        /// Returns <c>true</c> to all SSL certificate checking.
-        /// Fixes certificate expired error from some vendor store online.
-        /// Also a workaround for the problem that server certificate of development testing environment is self-signed.
+        /// Returns <c>true</c> only when SSL certificate checking reports no policy errors.
         /// </summary>
         private static bool BypassCertificatePolicy(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) {
-            return true;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
     }
 }
