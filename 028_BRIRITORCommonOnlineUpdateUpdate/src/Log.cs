@@ -59,9 +59,12 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateCore
         #region Private Method
         private static void WriteToEventLog(System.Diagnostics.EventLogEntryType type, string message)
         {
-            if (!System.Diagnostics.EventLog.SourceExists(EVENT_SOURCE_NAME))
-                try { System.Diagnostics.EventLog.CreateEventSource(EVENT_SOURCE_NAME, "Application"); }
-                catch { }
+            try
+            {
+                if (!System.Diagnostics.EventLog.SourceExists(EVENT_SOURCE_NAME))
+                    System.Diagnostics.EventLog.CreateEventSource(EVENT_SOURCE_NAME, "Application");
+            }
+            catch { }
             
             try { System.Diagnostics.EventLog.WriteEntry(EVENT_SOURCE_NAME, message, type); }
             catch { }
@@ -212,12 +215,15 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateCore
                                     }
                                     break;  // Normal exit
                                 }
-                                catch (IOException)
+                                catch (IOException ex)
                                 {
                                     if ((_fileIOAttempts < 100) && (_thread != null))
                                         System.Threading.Thread.Sleep(200);
                                     else
-                                        throw;
+                                    {
+                                        Log.WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, ex.ToString());
+                                        break;
+                                    }
                                 }
                             }
                         }
@@ -247,7 +253,9 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateCore
                             curLogList[string.Format(_filepathFormat, now.Year, now.Month, now.Day)] = null;
                         }
                         // Compare the list with actual file
-                        foreach (var logFile in Directory.GetFiles(Path.GetDirectoryName(_filepathFormat), "*" + Path.GetExtension(_filepathFormat)))
+                        string fileFormat = Path.GetFileName(_filepathFormat);
+                        string searchPattern = fileFormat.Substring(0, fileFormat.LastIndexOf("{0:d4}")) + "????????" + Path.GetExtension(_filepathFormat);
+                        foreach (var logFile in Directory.GetFiles(Path.GetDirectoryName(_filepathFormat), searchPattern))
                         {
                             if (!curLogList.ContainsKey(logFile))
                             {
