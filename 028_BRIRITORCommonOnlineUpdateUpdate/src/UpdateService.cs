@@ -9,7 +9,7 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateCore
     {
         private static object _resLock = new object();
 
-        private static IUpdateService _instance = null;
+        private static volatile IUpdateService _instance = null;
 
         private static IUpdateService2 _instance2 = null;
 
@@ -94,18 +94,18 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateCore
             if (_instance == null) {
                 lock (_resLock) {
                     if (_instance == null) {
-                        _instance = GetRemoteUpdateService(_serverHost);
-
-                        IUpdateService instance = _instance;
+                        IUpdateService instance = GetRemoteUpdateService(_serverHost);
+                        IUpdateService2 instance2 = null;
                         string[] interfaceNames = instance.GetVersionInfo().InterfaceNames;
                         foreach (string name in interfaceNames) {
                             if (name.Equals(typeof(IUpdateService2).FullName)) {
-                                _instance2 = instance as IUpdateService2;
-                                return;
+                                instance2 = instance as IUpdateService2;
+                                break;
                             }
                         }
 
-                        _instance2 = null;
+                        _instance2 = instance2;
+                        _instance = instance;
                     }
                 }
             }
