@@ -437,12 +437,14 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateService {
                                     continue;
                                 case OverlapResult.Front:
                                 case OverlapResult.End:
+                                    mergedSegmentList.Remove(targetSegment);
                                     removingSegmentList.Add(targetSegment);
                                     removingSegmentList.Add(segment);
                                     mergedSegmentList.Add(targetSegment = targetSegment.Union(segment));
                                     continue;
                                 case OverlapResult.None:
                                     if (targetSegment.End == segment.Start || segment.End == targetSegment.Start) {
+                                        mergedSegmentList.Remove(targetSegment);
                                         removingSegmentList.Add(targetSegment);
                                         removingSegmentList.Add(segment);
                                         mergedSegmentList.Add(targetSegment = targetSegment.Union(segment));
@@ -527,7 +529,7 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateService {
                                 }
                             }
 
-                            start = segment.End;
+                            start = Math.Max(start, segment.End);
                         }
 
                         // Handles the tail gap after the last marked segment, up to long.MaxValue.
