@@ -118,6 +118,7 @@ namespace BRIRITOR.Common.RemotingLayer.ClientSinkProvider
 
                         RSAParameters rsaKey = rsa.ExportParameters(false);
                         bf.Serialize(ms, rsaKey);
+                        ms.Position = 0;
                         _nextSink.ProcessMessage(msg, requestHeaders, ms, out responseHeaders, out responseStream);
                     }
 
