@@ -79,6 +79,11 @@ namespace BRIRITOR.Common.RemotingLayer
 
 			ChannelServices.RegisterChannel(_tcpServerChannel, false);
 
+			if (State.Closed == _state)
+			{
+				_tcpServerChannel.StartListening(null);
+			}
+
 			_state = State.Opened;
 
 			Logger.LogInfo("RemotingLayer", "RegisterChannel... endded");
