@@ -94,6 +94,8 @@ namespace BRIRITOR.Common.UI.DashboardChart
       zGraph.Refresh();
 
       // Clearing first keeps exactly one chart in the panel across repeated refreshes.
+      while (pnlDashboardChart.Controls.Count > 0)
+        pnlDashboardChart.Controls[0].Dispose();
       pnlDashboardChart.Controls.Clear();
       pnlDashboardChart.Controls.Add(zGraph);
 
@@ -157,6 +159,8 @@ namespace BRIRITOR.Common.UI.DashboardChart
       bItem.Bar.Border.IsVisible = false;
       bItem.Bar.Fill = new Fill(Color.OrangeRed, Color.DarkOrange, Color.DarkOrange);
       myPane.Chart.Fill = new Fill(Color.White, Color.White, 0.0F);
+      while (pnlDashboardChart.Controls.Count > 0)
+        pnlDashboardChart.Controls[0].Dispose();
 
       zGraph.Size = new Size(this.Width - 10, this.Height - 10);
 
@@ -214,7 +218,7 @@ namespace BRIRITOR.Common.UI.DashboardChart
         aPieItem.LabelDetail.FontSpec.Family = "Arial";
         aPieItem.LabelDetail.FontSpec.FontColor = Color.Black;
         aPieItem.LabelDetail.FontSpec.Border.IsVisible = false;
-        aPieItem.Color = Color.Salmon;
+        aPieItem.Color = Color.FromArgb(Convert.ToInt32(values[0]), Convert.ToInt32(values[1]), Convert.ToInt32(values[2]));
 
         // AddPieChart upper-cases the label type, so any casing of "value" shows raw values. Every
         // other string, including an empty one, shows percentages.
@@ -239,6 +243,8 @@ namespace BRIRITOR.Common.UI.DashboardChart
       aTextObj.FontSpec.Family = "Arial";
       aTextObj.FontSpec.Size = 14;
       myPane.GraphObjList.Add(aTextObj);
+      while (pnlDashboardChart.Controls.Count > 0)
+        pnlDashboardChart.Controls[0].Dispose();
       
       zGraph.Size = new Size(this.Width - 10, this.Height - 10);
 
