@@ -25,12 +25,6 @@ namespace BRIRITOR.Common.UI.MarqueeLabel
         private IMarqueeLabelView aMarqueeLabelView;
         private IMarqueeLabelModel aMarqueeLabelModel;
         private System.ComponentModel.IContainer components = null;
-
-        private XmlTextReader rssReader;
-        private XmlDocument rssDoc;
-        private XmlNode nodeRss;
-        private XmlNode nodeChannel;
-        private XmlNode nodeItem;
         #endregion
 
         #region Constructor/Destructor
@@ -135,6 +129,11 @@ namespace BRIRITOR.Common.UI.MarqueeLabel
         private void LoadRSS(object OUrl)
         {
             string SUrl = (string)OUrl;
+            XmlTextReader rssReader;
+            XmlDocument rssDoc;
+            XmlNode nodeRss = null;
+            XmlNode nodeChannel = null;
+            XmlNode nodeItem;
 
             try
             {
