@@ -265,7 +265,7 @@ namespace BRIRITOR.Network.Monitor
                 // skipped.
                 if (!string.IsNullOrEmpty(IpAddress))
                 {
-                    _AccessList.Add(new AccessList(productCode, IpAddress, userId, accessTime));
+                    _AccessList.Add(new AccessList(IpAddress, productCode, userId, accessTime));
                 }
             }
         }
@@ -307,8 +307,8 @@ namespace BRIRITOR.Network.Monitor
 
         /// <summary>
         /// Returns the value attribute of the first appSettings child whose key attribute equals
-        /// keyName. It returns "" when the file is missing, the key is absent, or any read or parse
-        /// error occurs, such as a child without a key attribute.
+        /// keyName; a child without a key attribute, such as a comment, is passed over. It returns ""
+        /// when the file is missing, the key is absent, or any read or parse error occurs.
         /// </summary>
         private string OpenKey(string filePath, string keyName)
         {      
@@ -327,6 +327,7 @@ namespace BRIRITOR.Network.Monitor
 
                 foreach (XmlNode xn in configNode.ChildNodes)
                 {
+                    if (xn.Attributes == null || xn.Attributes["key"] == null) continue;
                     if (xn.Attributes["key"].Value == keyName)
                     {
                         value = xn.Attributes["value"].Value.ToString();
