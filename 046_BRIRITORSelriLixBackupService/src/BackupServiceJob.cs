@@ -377,15 +377,21 @@ namespace BRIRITOR.SelriLix.BackupService
                     
 
                     DirectoryInfo oDir = new DirectoryInfo(sPath);
+                    if (!oDir.Exists)
+                        continue;
                     DirectoryInfo[] subdirs = oDir.GetDirectories();
 
                     foreach (DirectoryInfo subdir in subdirs)
                     {
-                        // Throws for any subfolder name shorter than 8 characters or not starting
-                        // with digits, stopping pruning for all remaining folders.
+                        // Skips any subfolder name shorter than 8 characters or not starting
+                        // with digits.
+                        if (subdir.Name.Length < 8)
+                            continue;
                         string sFolderName = subdir.Name.Substring(0, 8);
 
-                        Int32 folderName = Convert.ToInt32(sFolderName);
+                        Int32 folderName;
+                        if (!Int32.TryParse(sFolderName, out folderName))
+                            continue;
                         // Comparing yyyyMMdd as integers keeps date order, e.g. 20240105 <
                         // 20240112.
                         string backup7days = DateTime.Today.AddDays(-7).ToString("yyyyMMdd");

@@ -93,6 +93,24 @@ public class BackupServiceTests : IDisposable
     }
 
     [Fact]
+    public void PruningGoesOnPastABackupWithoutAJobFolder()
+    {
+        string oldBackup = Path.Combine(Dest, "Nightly", "20000101Docs");
+        Directory.CreateDirectory(oldBackup);
+        string lastRun = DateTime.Now.AddMinutes(-2).ToString("dd/MM/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+        WriteJob(lastRun, 1, MakeSource());
+        // Both backups are done for today; the first one has never written to its destination.
+        string time = lastRun.Split(' ')[1];
+        File.WriteAllText(Path.Combine(_dir, "Backup.xml"), "<BackupDatabases><Backup><Name>Other</Name><Path>" + MakeSource() + "</Path><DestinationPath>" +
+            Path.Combine(_dir, "elsewhere") + "</DestinationPath><Time>" + time + "</Time></Backup><Backup><Name>Docs</Name><Path>" + MakeSource() +
+            "</Path><DestinationPath>" + Dest + "</DestinationPath><Time>" + time + "</Time></Backup></BackupDatabases>");
+
+        SelriLixService.RunDueJobs(Jobs);
+
+        Assert.False(Directory.Exists(oldBackup));
+    }
+
+    [Fact]
     public void MissingSourceIsLoggedAsError()
     {
         string missing = Path.Combine(_dir, "missing");
