@@ -18,7 +18,7 @@ namespace BRIRITOR.Network.LicenseConnector
         {
             // The callback is added to the process-wide ServicePointManager, so it applies to
             // every HTTPS request in the application, not just this class's.
-            ServicePointManager.ServerCertificateValidationCallback += BypassCertificatePolicy;
+            ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace BRIRITOR.Network.LicenseConnector
         /// <summary>
         /// Accepts a server certificate only when SSL reports no policy errors.
         /// </summary>
-        private static bool BypassCertificatePolicy(object sender,
+        private static bool ValidateServerCertificate(object sender,
         X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
