@@ -474,21 +474,21 @@ namespace ClassicOnlineUpdater
 				// 3725 s gives 5 s and 62 min. The next level gives 2 and 1, and the one after
 				// gives 1 and 0, so the text is "1 Hour 2 Minutes 5 Seconds.".
 				long			seconds=estimatedRemainingSeconds%60;
-				long			minutes=estimatedRemainingSeconds/60;
+				long			totalMinutes=estimatedRemainingSeconds/60;
 				string			value=String.Format("{0} Second{1}.", seconds, seconds>1?"s":"");
-				if (minutes>0)
+				if (totalMinutes>0)
 				{
-					long		hours=minutes%60;
-					long		days=minutes/60;
-					value=String.Format("{0} Minute{1} ", hours, hours>1?"s":"")+value;
-					if (days>0)
+					long		minutes=totalMinutes%60;
+					long		totalHours=totalMinutes/60;
+					value=String.Format("{0} Minute{1} ", minutes, minutes>1?"s":"")+value;
+					if (totalHours>0)
 					{
-						long	weeks=days%24;
-						long	months=days/24;
-						value=String.Format("{0} Hour{1} ", weeks, weeks>1?"s":"")+value;
-						if (months>0)
+						long	hours=totalHours%24;
+						long	days=totalHours/24;
+						value=String.Format("{0} Hour{1} ", hours, hours>1?"s":"")+value;
+						if (days>0)
 						{
-							value=String.Format("{0} Day{1} ", months, months>1?"s":"")+value;
+							value=String.Format("{0} Day{1} ", days, days>1?"s":"")+value;
 						}
 					}
 				}
