@@ -1196,8 +1196,8 @@ namespace ClassicOnlineUpdater
                 // Invoke on thread owning control
                 return (DialogResult)Invoke(new ShowBlockingProcessListerDelegate(ShowBlockingProcessLister), affectedFilepathList, initialAffectedProcesses);
             }
-            BlockingProcessLister batchActionsUpdater = new BlockingProcessLister(affectedFilepathList, initialAffectedProcesses);
-            return batchActionsUpdater.ShowDialog(this);
+            BlockingProcessLister blockingProcessLister = new BlockingProcessLister(affectedFilepathList, initialAffectedProcesses);
+            return blockingProcessLister.ShowDialog(this);
         }
 
         private delegate void CloseDialogDelegate(DialogResult dialogResult);
