@@ -154,8 +154,7 @@ namespace WELTERIA.Client
 
         public async Task<MessageResponse> ClientSendMessageAsync(MessageRequest request)
         {
-            var ret = await EnsureConnectivityAlive().InvokeAsync<MessageResponse>("ClientNodeSendMessageAsync", request);
-            return ret;
+            return await EnsureConnectivityAlive().InvokeAsync<MessageResponse>("ClientNodeSendMessageAsync", request);
         }
 
         /// <summary>
