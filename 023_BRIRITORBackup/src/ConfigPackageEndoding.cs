@@ -109,9 +109,7 @@ namespace BRIRITOR.Backup {
                 SetErrorMessage(e.Message);
             }
 
-            string returnValue = returnValueDecode;
-
-            return returnValue;
+            return returnValueDecode;
         }//-------end of OpenKey
 
 		// 更新键值
