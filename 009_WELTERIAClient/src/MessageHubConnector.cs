@@ -398,9 +398,9 @@ namespace WELTERIA.Client
                 }
                 finally
                 {
-                    MessageTask tmp;
+                    MessageTask removedTask;
                     // Always runs, so an id stays in the table only while its task is in progress.
-                    _hub._activeTaskLut.TryRemove(InvocationId, out tmp);
+                    _hub._activeTaskLut.TryRemove(InvocationId, out removedTask);
                 }
             }
 
