@@ -27,16 +27,16 @@ namespace BRIRITOR.Common.OnlineProductStore.Common
                 case FlowDirection.RightToLeft:
                     // Cross-axis size is the client height minus the child's vertical margins,
                     // e.g. 100 - 3 - 3 = 94.
-                    var height1 = ClientSize.Height - e.Control.Margin.Top - e.Control.Margin.Bottom;
+                    var height = ClientSize.Height - e.Control.Margin.Top - e.Control.Margin.Bottom;
                     // BoundsSpecified.Height limits the change to height, so the zero position and
                     // width arguments are ignored.
-                    e.Control.SetBounds(0, 0, 0, height1, BoundsSpecified.Height);
+                    e.Control.SetBounds(0, 0, 0, height, BoundsSpecified.Height);
                     if (!e.Control.AutoSize)
                         return;
 
                     // An AutoSize child would otherwise shrink back to its preferred size, so the
                     // stretched height is pinned as a minimum.
-                    e.Control.MinimumSize = new System.Drawing.Size(0, height1);
+                    e.Control.MinimumSize = new System.Drawing.Size(0, height);
                     return;
                 case FlowDirection.TopDown:
                 case FlowDirection.BottomUp:
