@@ -473,19 +473,19 @@ namespace BRIRITOR.Common.RemotingLayer
 			switch (_dataEncoding)
 			{
 				case EncodingType.ASCII:
-					return Encoding.ASCII.GetString(data, (int)0, (int)count);
+					return Encoding.ASCII.GetString(data, 0, count);
 
 				case EncodingType.Unicode:
-					return Encoding.Unicode.GetString(data, (int)0, (int)count);
+					return Encoding.Unicode.GetString(data, 0, count);
 
 				case EncodingType.UTF32:
-					return Encoding.UTF32.GetString(data, (int)0, (int)count);
+					return Encoding.UTF32.GetString(data, 0, count);
 
 				case EncodingType.UTF8:
-					return Encoding.UTF8.GetString(data, (int)0, (int)count);
+					return Encoding.UTF8.GetString(data, 0, count);
 
 				case EncodingType.UTF7:
-					return Encoding.UTF7.GetString(data, (int)0, (int)count);
+					return Encoding.UTF7.GetString(data, 0, count);
 
 				default:
 					throw (new System.FormatException("Unsupported data encoding type (" + _dataEncoding + ")"));
