@@ -366,7 +366,7 @@ namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
             _fontName = WebUtil.GetNullableJsonElement<string>(jsonObj, "font", false);
             if (jsonObj.Contains("size"))
             {
-                _fontSize = (int?)WebUtil.GetJsonElement<JsonNumber>(jsonObj, "size").ToInt32();
+                _fontSize = WebUtil.GetJsonElement<JsonNumber>(jsonObj, "size").ToInt32();
             }
             string fontStyleStr = WebUtil.GetNullableJsonElement<string>(jsonObj, "style", false);
             if (fontStyleStr != null)
