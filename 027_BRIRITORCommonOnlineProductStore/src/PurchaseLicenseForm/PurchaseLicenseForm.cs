@@ -416,7 +416,7 @@ namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
                     verticalAligns["bottom"] = 1 << 5;
                     // 255 means no token of that axis was seen. Every real code is below it, so
                     // the first match always replaces it.
-                    int hash=255,vash=255;
+                    int horizontalCode=255,verticalCode=255;
                     foreach (string aligType in aligTypes)
                     {
                         string atype=aligType.Trim().ToLower();
@@ -425,25 +425,25 @@ namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
                             // When several tokens of one axis are given, the smallest code wins,
                             // so left beats center beats right and top beats middle beats bottom.
                             // For example, "right center" gives center (1).
-                            if (hash > horizontalAligns[atype])
+                            if (horizontalCode > horizontalAligns[atype])
                             {
-                                hash = horizontalAligns[atype];
+                                horizontalCode = horizontalAligns[atype];
                             }
                         }
                         else if(verticalAligns.ContainsKey(atype))
                         {
-                            if (vash > verticalAligns[atype])
+                            if (verticalCode > verticalAligns[atype])
                             {
-                                vash = verticalAligns[atype];
+                                verticalCode = verticalAligns[atype];
                             }
                         }
                         
                     }
                     // An axis that got no token falls back to code 0, which means left or top. An
                     // alignment string with no known words therefore yields TopLeft.
-                    if(hash>= 255) hash = 0;
-                    if(vash>= 255) vash = 0;
-                    switch (hash)
+                    if(horizontalCode>= 255) horizontalCode = 0;
+                    if(verticalCode>= 255) verticalCode = 0;
+                    switch (horizontalCode)
                     {
                         case 0:
                             _horizontalAlignment = HorizontalAlignment.Left; break;
@@ -457,7 +457,7 @@ namespace BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm
 
                     // Every pair of the three horizontal and three vertical codes has a case. For
                     // example, "bottom,right" gives 2 | 32 = 34, which is BottomRight.
-                    switch (hash | vash)
+                    switch (horizontalCode | verticalCode)
                     {
                         case 0 << 0 | 0 << 4:
                             _contentAlignment = ContentAlignment.TopLeft;
