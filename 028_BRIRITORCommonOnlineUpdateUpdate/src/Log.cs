@@ -191,7 +191,7 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateCore
 
                         if (copiedLogEntryList != null)
                         {
-                            for (int _fileIOAttempts = 1; _fileIOAttempts <= 100; _fileIOAttempts++)
+                            for (int fileIOAttempts = 1; fileIOAttempts <= 100; fileIOAttempts++)
                             {
                                 try
                                 {
@@ -217,7 +217,7 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateCore
                                 }
                                 catch (IOException ex)
                                 {
-                                    if ((_fileIOAttempts < 100) && (_thread != null))
+                                    if ((fileIOAttempts < 100) && (_thread != null))
                                         System.Threading.Thread.Sleep(200);
                                     else
                                     {
