@@ -72,9 +72,9 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateCore
             // A single Read may return fewer bytes than asked, so the result is trimmed to the
             // bytes read; at end of stream this is an empty array.
             if (len >= buffer.Length) return buffer;
-            byte[] buffer2 = new byte[len];
-            Array.Copy(buffer, buffer2, buffer2.Length);
-            return buffer2;
+            byte[] trimmedBuffer = new byte[len];
+            Array.Copy(buffer, trimmedBuffer, trimmedBuffer.Length);
+            return trimmedBuffer;
         }
 
         protected virtual void Dispose(bool disposing)
