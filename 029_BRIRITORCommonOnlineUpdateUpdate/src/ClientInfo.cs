@@ -202,9 +202,7 @@ namespace BRIRITOR.Common.OnlineUpdate.UpdateService {
                 // The response is discarded; only the elapsed time counts. Exceptions go up to
                 // MeasureHealthThread's catch, which resets health.
                 ClientUpdateOperation.PostRequest(Global.UrlLatencyTest, new System.Collections.Specialized.NameValueCollection());
-                TimeSpan latency = DateTime.Now - testStartTime;
-
-                return latency;
+                return DateTime.Now - testStartTime;
             }
             /// <summary>
             /// Returns the watcher to its never-measured state. Health reads false and MaxValue,
