@@ -189,20 +189,20 @@ namespace BRIRITOR.Network.Monitor
 
                 for (int y = 0; y < splitData.Length; y++)
                 {
-                    string sPlitData2 = splitData[y];
+                    string field = splitData[y];
 
                     switch (y)
                     {
                         case 0:
-                            productCode = sPlitData2;
+                            productCode = field;
                             break;
 
                         case 1:
-                            numUsers = sPlitData2;
+                            numUsers = field;
                             break;
 
                         case 2:
-                            maxUsers = sPlitData2;
+                            maxUsers = field;
                             break;
                     }
                 }
@@ -239,24 +239,24 @@ namespace BRIRITOR.Network.Monitor
 
                 for (int y = 0; y < splitData.Length; y++)
                 {
-                    string sPlitData2 = splitData[y];
+                    string field = splitData[y];
 
                     switch (y)
                     {
                         case 0:
-                            IpAddress = sPlitData2;
+                            IpAddress = field;
                             break;
 
                         case 1:
-                            productCode = sPlitData2;
+                            productCode = field;
                             break;
 
                         case 2:
-                            userId = sPlitData2;
+                            userId = field;
                             break;
 
                         case 3:
-                            accessTime = sPlitData2;
+                            accessTime = field;
                             break;
                     }
                 }
