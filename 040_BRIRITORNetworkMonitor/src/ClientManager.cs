@@ -330,7 +330,7 @@ namespace BRIRITOR.Network.Monitor
                     if (xn.Attributes == null || xn.Attributes["key"] == null) continue;
                     if (xn.Attributes["key"].Value == keyName)
                     {
-                        value = xn.Attributes["value"].Value.ToString();
+                        value = xn.Attributes["value"].Value;
 
                         isSucces = true;
 
