@@ -202,7 +202,7 @@ namespace BRIRITOR.Common.UI.DashboardChart
 
       foreach (double count in dashboardChartInfo.PieValue)
       {
-        double volume = (double)count;
+        double volume = count;
         string[] values = colorCodeSplit[index].Split(',');
 
         // The same colour at both gradient ends gives a solid slice, and a displacement of 0.0
