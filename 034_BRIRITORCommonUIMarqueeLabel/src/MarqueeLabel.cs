@@ -100,7 +100,7 @@ namespace BRIRITOR.Common.UI.MarqueeLabel
             // Each call starts its own thread and returns at once. Several feeds can load at the
             // same time into the one shared model.
             Thread tRSS = new Thread(new ParameterizedThreadStart(LoadRSS));
-            tRSS.Start((object)SUrl);
+            tRSS.Start(SUrl);
         }
 
         public void ResetRSS()
