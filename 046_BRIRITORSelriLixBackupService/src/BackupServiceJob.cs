@@ -68,8 +68,8 @@ namespace BRIRITOR.SelriLix.BackupService
                 {
                     // Assumes every "add" element has a "key" attribute; one without it throws and
                     // ends loading through the catch below.
-                    string p = node.Attributes[("key")].InnerText;
-                    if (p.Equals("BackupService"))
+                    string key = node.Attributes[("key")].InnerText;
+                    if (key.Equals("BackupService"))
                     {
                         // The index i matches the position in the same "add" list being looped
                         // over, so this reads the value of the matching node.
