@@ -158,7 +158,7 @@ namespace BRIRITOR.SelriLix.BackupService
 
                 #endregion
                 #region backup database
-                string err = null;
+                string currentFile = null;
                 try
                 {
                     // An empty source folder gives no entries, so nothing is copied, yet the backup
@@ -166,13 +166,13 @@ namespace BRIRITOR.SelriLix.BackupService
                     string[] files = Directory.GetFileSystemEntries(sPath);
                     foreach (string file in files)
                     {
-                        err = file;
-                        ServiceLogger.InsertActivityLog(ServiceLogger.SelriLixEventID.Backup, err, "Starting to backup to " + sbNewFolder.ToString());
+                        currentFile = file;
+                        ServiceLogger.InsertActivityLog(ServiceLogger.SelriLixEventID.Backup, currentFile, "Starting to backup to " + sbNewFolder.ToString());
 
                         // The whole folder is copied once per entry found, but files that already
                         // exist in the destination are skipped, so later passes copy nothing new.
                         CopyDirectory (dir, directoryNewFolder, 0, _maxFolderLevel);
-                        ServiceLogger.InsertActivityLog(ServiceLogger.SelriLixEventID.Success, err, "Backup to " + sbNewFolder.ToString() + " successful");
+                        ServiceLogger.InsertActivityLog(ServiceLogger.SelriLixEventID.Success, currentFile, "Backup to " + sbNewFolder.ToString() + " successful");
                     }
                     // Set once any folder copies without throwing; a failure in one folder does
                     // not clear a success from another.
@@ -180,7 +180,7 @@ namespace BRIRITOR.SelriLix.BackupService
                 }
                 catch (Exception ex)
                 {
-                    ServiceLogger.InsertErrorLog("<<SelriLix>>", "Error moving file " + err + " : " + ex.Message.ToString());
+                    ServiceLogger.InsertErrorLog("<<SelriLix>>", "Error moving file " + currentFile + " : " + ex.Message.ToString());
                 }
                 #endregion
             }
