@@ -40,7 +40,7 @@ namespace BRIRITOR.SelriLix.BackupService
                 ServiceLogger.InsertErrorLog(fnf.Source.ToString(), "Unable to load backup.xml file");
                 // Rethrown as a new exception, so only the message survives and the original stack
                 // trace is lost.
-                throw new System.IO.FileNotFoundException(fnf.Message.ToString()); 
+                throw new System.IO.FileNotFoundException(fnf.Message); 
             }
             catch (Exception Ex)
             {

@@ -180,7 +180,7 @@ namespace BRIRITOR.SelriLix.BackupService
                 }
                 catch (Exception ex)
                 {
-                    ServiceLogger.InsertErrorLog("<<SelriLix>>", "Error moving file " + currentFile + " : " + ex.Message.ToString());
+                    ServiceLogger.InsertErrorLog("<<SelriLix>>", "Error moving file " + currentFile + " : " + ex.Message);
                 }
                 #endregion
             }
@@ -298,7 +298,7 @@ namespace BRIRITOR.SelriLix.BackupService
             }
             catch (Exception ex)
             {
-                ServiceLogger.InsertErrorLog("Unable to update XML", ex.Message.ToString()); 
+                ServiceLogger.InsertErrorLog("Unable to update XML", ex.Message); 
             }
             finally
             {
