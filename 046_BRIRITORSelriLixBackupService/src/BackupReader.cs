@@ -19,8 +19,7 @@ namespace BRIRITOR.SelriLix.BackupService
         //Public method to retrived a config value using the key:value element pair
         public string GetConfigPath(string Key)
         {
-            string configPath = ConfigurationManager.AppSettings[Key];
-            return configPath;
+            return ConfigurationManager.AppSettings[Key];
         }
 
         //Constructor to load xml file
