@@ -12,7 +12,7 @@ namespace BRIRITOR.Common.License
         static CommunicanManager()
         {
             // Validate SSL server certificates.
-            ServicePointManager.ServerCertificateValidationCallback += BypassCertificatePolicy;
+            ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
 
             // Enable TLS 1.2 in addition to the configured protocols
             ServicePointManager.SecurityProtocol = ServicePointManager.SecurityProtocol | SecurityProtocolType.Tls12;
@@ -32,7 +32,7 @@ namespace BRIRITOR.Common.License
                 return Encoding.UTF8.GetString(response);
             }
         }
-        private static bool BypassCertificatePolicy(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        private static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }

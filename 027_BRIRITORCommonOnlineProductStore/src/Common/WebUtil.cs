@@ -17,7 +17,7 @@ namespace BRIRITOR.Common.OnlineProductStore.Common {
         static WebUtil() {
             // Overrides the ServerCertificateValidationCallback to accept only certificates without policy errors.
             // Required trick from http://stackoverflow.com/questions/567905/how-to-validate-the-authentication-part-of-a-soap-web-reference-call-with-client
-            ServicePointManager.ServerCertificateValidationCallback += BypassCertificatePolicy;
+            ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace BRIRITOR.Common.OnlineProductStore.Common {
         /// <summary>
         /// Returns <c>true</c> only when SSL certificate checking reports no policy errors.
         /// </summary>
-        private static bool BypassCertificatePolicy(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) {
+        private static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) {
             return sslPolicyErrors == SslPolicyErrors.None;
         }
     }
