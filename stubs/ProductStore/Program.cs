@@ -23,7 +23,8 @@ var pfxPath = Path.Combine(AppContext.BaseDirectory, "ProductStore.pfx");
 if (!File.Exists(pfxPath))
 {
     using var rsa = RSA.Create(2048);
-    var request = new CertificateRequest("CN=license.store.example", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+    // A subject of its own (OU), so that Mono's store doesn't take it for an earlier one.
+    var request = new CertificateRequest("CN=license.store.example, OU=" + Guid.NewGuid().ToString("N"), rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
     var names = new SubjectAlternativeNameBuilder();
     names.AddDnsName("license.store.example");
     names.AddDnsName("license.example");

@@ -6,7 +6,10 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using BRIRITOR.Common.OnlineProductStore.Common;
 using BRIRITOR.Common.OnlineProductStore.PurchaseLicenseForm;
@@ -15,13 +18,14 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Starts the store stand-in (stubs/ProductStore), trusts its certificate (the pages check it) and
-    /// points this process's proxy setting at it.
+    /// Starts the store stand-in (stubs/ProductStore), trusts its certificate in this process (the
+    /// pages check it) and points this process's proxy setting at it.
     /// </summary>
     public sealed class ProductStoreFixture : IDisposable
     {
         private readonly Process _process;
         private readonly List<string> _output = new List<string>();
+        private readonly RemoteCertificateValidationCallback _validation;
 
         public ProductStoreFixture()
         {
@@ -32,11 +36,11 @@ namespace Security.Tests
                 RedirectStandardOutput = true,
             });
             int port = int.Parse(_process.StandardOutput.ReadLine().Split(' ')[1]);
-            using (var trust = Process.Start(new ProcessStartInfo("cert-sync", "--user \"" + Path.Combine(standIn, "ProductStore.crt") + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                trust.StandardOutput.ReadToEnd();
-                trust.WaitForExit();
-            }
+            var standInCertificate = new X509Certificate2(Path.Combine(standIn, "ProductStore.crt"));
+            RuntimeHelpers.RunClassConstructor(typeof(WebUtil).TypeHandle);
+            _validation = ServicePointManager.ServerCertificateValidationCallback;
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                errors == SslPolicyErrors.None || standInCertificate.GetCertHashString() == certificate.GetCertHashString();
             new System.Threading.Thread(() =>
             {
                 string line;
@@ -52,6 +56,7 @@ namespace Security.Tests
 
         public void Dispose()
         {
+            ServicePointManager.ServerCertificateValidationCallback = _validation;
             _process.Kill();
             _process.Dispose();
         }
