@@ -36,11 +36,11 @@ namespace Security.Tests
                 RedirectStandardOutput = true,
             });
             int port = int.Parse(_process.StandardOutput.ReadLine().Split(' ')[1]);
-            var standInCertificate = new X509Certificate2(Path.Combine(standIn, "ProductStore.crt"));
+            string standInCertificateHash = new X509Certificate2(Path.Combine(standIn, "ProductStore.crt")).GetCertHashString();
             RuntimeHelpers.RunClassConstructor(typeof(WebUtil).TypeHandle);
             _validation = ServicePointManager.ServerCertificateValidationCallback;
             ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
-                errors == SslPolicyErrors.None || standInCertificate.GetCertHashString() == certificate.GetCertHashString();
+                errors == SslPolicyErrors.None || certificate.GetCertHashString() == standInCertificateHash;
             new System.Threading.Thread(() =>
             {
                 string line;
