@@ -34,39 +34,37 @@ namespace BRIRITOR.Common.UI.DashboardChart
         public void AddBarValue(double[] dValue)
         {
             aDashboardChartInfo.addValueSet(dValue);
-            // Every setter raises DataChanged directly, so it throws NullReferenceException when
-            // no handler is attached; hook up a presenter before calling any setter.
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
         public void SetValueSetTitle(string STitle)
         {
             aDashboardChartInfo.ValueSetTitle = STitle;
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
         public void SetChartTitle(string STitle)
         {
             aDashboardChartInfo.ChartTitle = STitle;
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
         public void SetXAxisTitle(string STitle)
         {
             aDashboardChartInfo.XAxisTitle = STitle;
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
         public void SetXAxisValue(string[] STitle)
         {
             aDashboardChartInfo.XAxisValue = STitle;
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
         public void SetYAxisTitle(string STitle)
         {
             aDashboardChartInfo.YAxisTitle = STitle;
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
         public void SetChartType(string SChartType)
@@ -74,33 +72,33 @@ namespace BRIRITOR.Common.UI.DashboardChart
             // Case-insensitive, so "line" or "Pie" work; an unknown name throws ArgumentException
             // before DataChanged fires, and the stored type stays as it was.
             aDashboardChartInfo.ChartType = (eChartType)Enum.Parse(typeof(eChartType), SChartType, true);
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
         public void SetPieValue(double[] dValue)
         {
             aDashboardChartInfo.PieValue = dValue;
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
         public void SetTextLabel(string sTextLabel)
         {
             aDashboardChartInfo.TextLabel = sTextLabel;
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
         public void SetLabelType(string sLabelType)
         {
             // Same parsing rules as SetChartType, over PERCENT and VALUE.
             aDashboardChartInfo.LabelType = (eLabelType)Enum.Parse(typeof(eLabelType), sLabelType, true);
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
 
         public void ClearAllBarValue()
         {
             aDashboardChartInfo.ClearValueSets();
-            DataChanged();
+            DataChanged?.Invoke();
         }
 
         /// <summary>

@@ -60,5 +60,9 @@ public class DashboardChartTests
 
             Assert.Throws<System.ArgumentException>(() => chart.AddChart("S", "1", "X", "x", "y", "T", "AREA"));
         }
+
+        DashboardChartModel model = new DashboardChartModel(); // no presenter listens yet
+        model.SetChartTitle("Sales");
+        Assert.Equal("Sales", model.GetDashboardChartInfo().ChartTitle);
     }
 }
