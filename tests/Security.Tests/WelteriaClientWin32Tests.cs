@@ -63,7 +63,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task PipeHostEndsChannelWhenClientCloses()
+        public async Task PipeHostSendsWholeLinesAtOnceAndEndsChannelWhenClientCloses()
         {
             var lines = new ListLogger();
             var log = new Log();
@@ -82,6 +82,13 @@ namespace Security.Tests
                     client.Write(bytes, 0, bytes.Length);
                     client.Flush();
                     Assert.Equal("world", await received.Task.WaitAsync(new CancellationTokenSource(5000).Token));
+
+                    var reader = new StreamReader(client, new UTF8Encoding(false), false, 8192, true);
+                    var replies = Task.Run(async () => new[] { await reader.ReadLineAsync(), await reader.ReadLineAsync() });
+                    var big = new string('x', 100000);
+                    await Task.WhenAll(host.BroadcastMessageAsync("Big", big), host.BroadcastMessageAsync("Small", "a"));
+                    var payloads = (await replies.WaitAsync(new CancellationTokenSource(5000).Token)).Select(l => l.DeserializeTo<PipeMessage>().Payload.MapTo<string>());
+                    Assert.Equal(new[] { "a", big }, payloads.OrderBy(p => p.Length));
                 }
 
                 for (int i = 0; i < 50 && lines.Count("Pipe instance disconnected.") == 0; i++)
@@ -92,6 +99,28 @@ namespace Security.Tests
                 Assert.Equal(1, lines.Count("Receiving <null> from client."));
                 cts.Cancel();
                 Assert.Same(hostTask, await Task.WhenAny(hostTask, Task.Delay(5000)));
+            }
+        }
+
+        [Fact]
+        public async Task PipeClientSendsWholeLinesAtOnceAndEndsWhenCancelledWhileTheHostIsSilent()
+        {
+            var pipeName = "WelteriaTestPipe-" + Guid.NewGuid().ToString("N");
+            using (var server = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+            using (var cts = new CancellationTokenSource())
+            {
+                var client = new PipeClient(new Log(), pipeName, 5000, cts.Token);
+                server.WaitForConnection();
+                var channel = await client.GetConnectedHostChannelAsync().WaitAsync(new CancellationTokenSource(5000).Token);
+                var reader = new StreamReader(server, new UTF8Encoding(false), false, 8192, true);
+                var lines = Task.Run(async () => new[] { await reader.ReadLineAsync(), await reader.ReadLineAsync(), await reader.ReadLineAsync() });
+                var big = new string('x', 100000);
+                await Task.WhenAll(channel.SendMessageAsync("Big", big), channel.SendMessageAsync("Small", "a"), channel.SendMessageAsync("Small", "b"));
+                var payloads = (await lines.WaitAsync(new CancellationTokenSource(5000).Token)).Select(l => l.DeserializeTo<PipeMessage>().Payload.MapTo<string>());
+                Assert.Equal(new[] { "a", "b", big }, payloads.OrderBy(p => p.Length).ThenBy(p => p));
+
+                cts.Cancel();
+                Assert.Same(client.RunningTask, await Task.WhenAny(client.RunningTask, Task.Delay(5000)));
             }
         }
     }

@@ -136,7 +136,7 @@ namespace WELTERIA.Client.Win32.IO.Pipes
                                         {
                                             runCancellationToken.ThrowIfCancellationRequested();
 
-                                            var pipeMessage = await ReadPipeMessageAsync(reader);
+                                            var pipeMessage = await ReadPipeMessageAsync(reader, runCancellationToken);
                                             if (pipeMessage != null)
                                             {
                                                 var t = HandleMessageReceivedAsync(pipeMessage, runCancellationToken);
@@ -176,12 +176,12 @@ namespace WELTERIA.Client.Win32.IO.Pipes
             }
         }
 
-        private async Task<PipeMessage> ReadPipeMessageAsync(StreamReader reader)
+        private async Task<PipeMessage> ReadPipeMessageAsync(StreamReader reader, CancellationToken cancellationToken)
         {
             try
             {
                 _log.Debug($"Listening for message from host...");
-                var pipeMessageJson = await reader.ReadLineAsync();
+                var pipeMessageJson = await reader.ReadLineAsync().WaitAsync(cancellationToken);
                 if (pipeMessageJson != null)
                 {
                     _log.Debug($"Host message received: {pipeMessageJson}");
@@ -192,6 +192,10 @@ namespace WELTERIA.Client.Win32.IO.Pipes
                     _log.Debug($"Receiving null message from host.");
                     _endOfStream = true;
                 }
+            }
+            catch (OperationCanceledException)
+            {
+                throw;
             }
             catch (ObjectDisposedException)
             {
@@ -234,6 +238,7 @@ namespace WELTERIA.Client.Win32.IO.Pipes
         {
             private NamedPipeClientStream _pipeClient;
             private readonly ILog _log;
+            private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
 
             public PipeMessageSender(ILog log, NamedPipeClientStream pipeClient)
             {
@@ -248,6 +253,7 @@ namespace WELTERIA.Client.Win32.IO.Pipes
 
             public async Task SendMessageAsync(string messageType, object messagePayload)
             {
+                await _sendLock.WaitAsync();
                 try
                 {
                     if (_pipeClient is NamedPipeClientStream pipeClient)
@@ -269,6 +275,10 @@ namespace WELTERIA.Client.Win32.IO.Pipes
                 catch(Exception ex)
                 {
                     _log.Error(ex.ToString());
+                }
+                finally
+                {
+                    _sendLock.Release();
                 }
             }
 

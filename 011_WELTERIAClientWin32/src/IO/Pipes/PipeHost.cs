@@ -191,6 +191,7 @@ namespace WELTERIA.Client.Win32.IO.Pipes
 
             private readonly ILog _log;
             private NamedPipeServerStream _pipeServer;
+            private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
             private bool _endOfStream;
 
             public PipeChannelInstance(ILog log, string pipeName, int instanceId)
@@ -320,6 +321,7 @@ namespace WELTERIA.Client.Win32.IO.Pipes
 
             async Task IPipeChannel.SendMessageAsync(string messageType, object messagePayload)
             {
+                await _sendLock.WaitAsync();
                 try
                 {
                     if (_pipeServer is NamedPipeServerStream pipeServer)
@@ -341,6 +343,10 @@ namespace WELTERIA.Client.Win32.IO.Pipes
                 catch (Exception ex)
                 {
                     _log.Error(ex.ToString());
+                }
+                finally
+                {
+                    _sendLock.Release();
                 }
             }
 
