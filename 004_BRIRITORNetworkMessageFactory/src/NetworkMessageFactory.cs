@@ -84,8 +84,10 @@ namespace BRIRITOR.Network.MessageFactory
             // plaintext is never longer than ciphertext.
             byte[] plainText = new byte[encryptedData.Length];
 
-            // Start decrypting.
-            int decryptedCount = cryptoStream.Read(plainText, 0, plainText.Length);
+            // Start decrypting; a Read may return less than there is, so read until the end.
+            int decryptedCount = 0, readCount;
+            while ((readCount = cryptoStream.Read(plainText, decryptedCount, plainText.Length - decryptedCount)) > 0)
+                decryptedCount += readCount;
 
             memoryStream.Close();
             cryptoStream.Close();
