@@ -252,6 +252,10 @@ namespace BRIRITOR.Common.RemotingLayer.ServerSinkProvider
                                                                         out responseMsg, out responseHeaders, out responseStream);
                         }
 
+                        // A one-way or asynchronous call leaves no response stream here to encrypt
+                        if (serverProcessing != ServerProcessing.Complete)
+                            return serverProcessing;
+
                         // Encrypts the response message before returning to client
                         byte[] messageCipher = SymmetricCryptoUtil.Encrypt(connSession.SymAlgo, responseStream);
                         responseStream.Dispose();
